@@ -1,0 +1,8 @@
+namespace Dalroria.Core.App
+{
+    public interface ISplashScreen
+    {
+        void Show();
+        void Hide();
+    }
+}

@@ -1,0 +1,33 @@
+using System.Collections.Generic;
+using Microsoft.Extensions.Configuration;
+
+namespace Dalroria.Core.Sql.CfgProvider;
+
+public class SqlConfigurationBuilder : IConfigurationBuilder
+{
+	public IDictionary<string, object> Properties { get; } = new Dictionary<string, object>();
+
+	public IList<IConfigurationSource> Sources { get; } = new List<IConfigurationSource>();
+
+	public IList<IConfigurationProvider> Providers { get; } = new List<IConfigurationProvider>();
+
+	public IConfigurationBuilder Add(IConfigurationSource source)
+	{
+		if (source == null)
+		{
+			throw new System.ArgumentNullException("source");
+		}
+		this.Sources.Add(source);
+		return this;
+	}
+
+	public IConfigurationRoot Build()
+	{
+		foreach (IConfigurationSource item in this.Sources)
+		{
+			IConfigurationProvider val = item.Build(this);
+			this.Providers.Add(val);
+		}
+		return new ConfigurationRoot(this.Providers);
+	}
+}

@@ -1,0 +1,6 @@
+namespace Dalroria.Core.Sql.Client;
+
+public interface IDbConnectionSource
+{
+	DbConnection GetDbConnection();
+}

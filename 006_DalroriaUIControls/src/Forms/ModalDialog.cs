@@ -1,0 +1,25 @@
+using Dalroria.UI.App;
+using System;
+using System.Windows.Forms;
+
+namespace Dalroria.UI.Controls.Forms;
+
+public static class ModalDialog
+{
+    public static bool Show<T>(T control, string title, Func<T, string> validator, Control parent, int padding = 20) where T : Control
+    {
+        var pageOptions = new ModalDialogForm
+        {
+            Text = title,
+            ClientSize = control.Size,
+            Validator = () => validator(control)
+        };
+
+        pageOptions.pnlContent.Controls.Add(control);
+        pageOptions.pnlContent.Padding = new Padding(padding);
+        control.Dock = DockStyle.Fill;
+
+        var result = pageOptions.ShowDialog(parent) == DialogResult.OK;
+        return result;
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalroria.UI.Controls.MenuItems;
+
+public enum ItemAligment
+{
+    Left,
+    Right
+}

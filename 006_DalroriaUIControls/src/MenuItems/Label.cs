@@ -1,0 +1,6 @@
+namespace Dalroria.UI.Controls.MenuItems;
+
+public class Label : MenuItem
+{
+    public string Text { get; set; }
+}

@@ -1,0 +1,6 @@
+namespace Dalroria.UI.Controls.MenuItems;
+
+public class Placeholder : MenuItem
+{
+    public int Width { get; set; }
+}

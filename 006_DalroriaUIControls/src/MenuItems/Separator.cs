@@ -1,0 +1,3 @@
+namespace Dalroria.UI.Controls.MenuItems;
+
+public class Separator : MenuItem { }

@@ -1,0 +1,14 @@
+namespace Dalroria.UI.Controls.Themes;
+
+public enum ButtonType
+{
+    Primary,
+    Secondary,
+    Success,
+    Danger,
+    Warning,
+    Info,
+    Light,
+    Dark,
+    Link
+}

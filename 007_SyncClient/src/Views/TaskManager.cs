@@ -1,0 +1,29 @@
+using System.Threading;
+
+namespace Sync.Client.Views
+{
+  public class TaskManager
+  {
+    private CancellationTokenSource cancellationTokenSource;
+
+    public void Start()
+    {
+      cancellationTokenSource = new CancellationTokenSource();
+      _ = cancellationTokenSource.Token.Register(() => StateChanged?.Invoke(this, false));
+
+      StateChanged?.Invoke(this, true);
+    }
+
+    public void Stop()
+    {
+      cancellationTokenSource?.Dispose();
+      cancellationTokenSource = null;
+      StateChanged?.Invoke(this, false);
+    }
+
+    public void Cancel() => cancellationTokenSource.Cancel();
+
+    public CancellationToken CancellationToken => cancellationTokenSource.Token;
+    public event EventHandler<bool> StateChanged;
+  }
+}

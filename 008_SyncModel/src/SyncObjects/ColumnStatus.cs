@@ -1,0 +1,9 @@
+namespace Sync.Model.SyncObjects
+{
+    public enum ColumnStatus
+    {
+        Ok,
+        Missing,
+        TypeConflict
+    }
+}
