@@ -23,7 +23,7 @@ public static class DataRowReader
 		return instance;
 	}
 
-	public static async Task<T?> ReadRowAsync<T>(SqlDataReader? rdr, Func<SqlDataReader, T> createDelegate, bool allowNull, bool forceSingleRow)
+	public static async Task<T?> ReadRowAsync<T>(this SqlDataReader? rdr, Func<SqlDataReader, T> createDelegate, bool allowNull, bool forceSingleRow)
 	{
 		if (!await rdr!.ReadAsync())
 		{
@@ -56,7 +56,7 @@ public static class DataRowReader
 		}
 	}
 
-	public static async IAsyncEnumerable<T> ReadRowsAsync<T>(SqlDataReader rdr, Func<SqlDataReader, T> createDelegate)
+	public static async IAsyncEnumerable<T> ReadRowsAsync<T>(this SqlDataReader rdr, Func<SqlDataReader, T> createDelegate)
 	{
 		while (await rdr.ReadAsync())
 		{

@@ -11,6 +11,10 @@ namespace Dalroria.Core.Sql.Client
             GetConnection = getConnection;
         }
 
+        public DbAdapter(SqlConfig config) : this(config.CreateConnection)
+        {
+        }
+
         public DbCommand CreateCommand() => new DbCommand(GetConnection);
         public DbCommand CreateCommand(string commandText) => new DbCommand(GetConnection, commandText);
 

@@ -12,7 +12,7 @@ public static class CommandTextParser
 			return new SqlCommand();
 		}
 
-		if (commandType > 0)
+		if (commandType > CommandType.Text)
 		{
 			return new SqlCommand { CommandText = commandText, CommandType = commandType };
 		}

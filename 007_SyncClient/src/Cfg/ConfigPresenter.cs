@@ -1,4 +1,3 @@
-using Dalroria.Core.Collections.Generic;
 using Dalroria.Core.Security.Cryptography;
 using System.ComponentModel;
 using System.Drawing.Design;

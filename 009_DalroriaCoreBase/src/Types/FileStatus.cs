@@ -1,0 +1,13 @@
+namespace Dalroria.Core.Base.Types
+{
+    public enum FileStatus
+    {
+        Local,
+        New,
+        Download,
+        Update,
+        Updated,
+        Deleted,
+        Kept
+    }
+}

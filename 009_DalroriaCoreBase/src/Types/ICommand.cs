@@ -1,0 +1,7 @@
+namespace Dalroria.Core.Base.Types
+{
+    public interface ICommand
+    {
+        void Execute(object parameter = null);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Dalroria.Core.Base.Types
+{
+    public interface IFileSource
+    {
+        IEnumerable<File> GetFiles(string fileMask = "");
+    }
+}

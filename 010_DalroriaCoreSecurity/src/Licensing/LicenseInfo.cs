@@ -1,0 +1,21 @@
+namespace Dalroria.Core.Security.Licensing
+{
+    public class LicenseInfo
+    {
+        public int Id { get; set; }
+
+        public string Provider { get; set; }
+
+        public string Customer { get; set; }
+
+        public string Application { get; set; }
+
+        public DateTime Expiration { get; set; }
+
+        public string Signature { get; set; }
+
+        public string HardwareId { get; set; }
+
+        public string Token { get; set; }
+    }
+}
