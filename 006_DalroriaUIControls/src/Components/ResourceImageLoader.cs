@@ -20,7 +20,7 @@ public class ResourceImageLoader
 
     private ResourceImageLoader(Form parent, ImageList imageList, ResourceManager resourceManager)
     {
-        parent.DpiChanged += Parent_DpiChanged;
+        // Mono's Form has no DpiChanged event; the images are chosen once for the form's DPI.
         this.imageList = imageList;
         var s = resourceManager.GetResourceSet(Thread.CurrentThread.CurrentUICulture, createIfNotExists: true, tryParents: true);
         if (s != null)

@@ -3,5 +3,6 @@ namespace Dalroria.UI.Controls.MenuItems;
 public enum ItemAligment
 {
     Left,
-    Right
+    Right,
+    Center
 }

@@ -4,7 +4,6 @@
  * again. Before each write, the oldest text is trimmed once the box exceeds maxTextLength. After
  * each write, the caret moves to the end so the box scrolls to the latest output.
  */
-using Dalroria.Core.Base.Helpers;
 using Dalroria.Core.Base.Types;
 
 namespace Dalroria.UI.Controls.RichTextBox;

@@ -10,5 +10,7 @@ public enum ButtonType
     Info,
     Light,
     Dark,
-    Link
+    Link,
+    Standard,
+    Normal
 }

@@ -9,5 +9,6 @@ public enum ThemeName
     Green,
     Blue,
     Orange,
-    Custom
+    Custom,
+    MetroOrange
 }

@@ -135,7 +135,7 @@ public class ViewManager
         DeactivateView(null);
     }
 
-    public void ActivateView(IView view, object parameter)
+    public void ActivateView(IView view, object parameter = null)
     {
         ActivateView(view, parameter, SynchonizeSelectedNode);
     }

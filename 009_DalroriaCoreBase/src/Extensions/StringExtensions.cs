@@ -8,7 +8,7 @@ namespace Dalroria.Core.Base.Extensions
 
         public static bool IsNullOrWhiteSpace(this string value) => string.IsNullOrWhiteSpace(value);
 
-        public static bool HasValue(this string value) => !string.IsNullOrWhiteSpace(value);
+        public static bool HasValue(this string value, bool ignoreWhiteSpace = true) => ignoreWhiteSpace ? !string.IsNullOrWhiteSpace(value) : !string.IsNullOrEmpty(value);
 
         public static string IfNullOrEmpty(this string value, string defaultValue) => string.IsNullOrEmpty(value) ? defaultValue : value;
 
