@@ -5,6 +5,8 @@ namespace Sync.Client;
 
 public static class DeviceId
 {
+    public static string Value { get; } = Compute();
+
     public static string Compute()
     {
         return new DeviceIdBuilder()

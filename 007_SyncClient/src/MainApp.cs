@@ -66,7 +66,7 @@ public class MainAppHandler
       // Every file in the startup folder whose name contains "config" and ends in .xml is a
       // candidate, kept without its extension for display. At least one must exist, because the
       // single-file branch reads files[0].
-      var files = Directory.GetFiles(Application.StartupPath, "*config*.xml")
+      var files = Directory.GetFiles(Application.StartupPath, "*.xml").Where(f => Path.GetFileName(f).ToLowerInvariant().Contains("config"))
          .Select(Path.GetFileNameWithoutExtension).ToArray();
       string xmlFile;
       if (files.Length > 1)

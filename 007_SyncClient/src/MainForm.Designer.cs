@@ -14,7 +14,7 @@ namespace Sync.Client
         public System.Windows.Forms.TreeView treeView;
         public Dalroria.UI.Controls.ToolBar pnlToolBar;
         public Dalroria.UI.Controls.Panel pnlConsole;
-        public System.Windows.Forms.Panel pnlContent;
+        public Dalroria.UI.Controls.Panel pnlContent;
         public System.Windows.Forms.PropertyGrid propertyGrid;
         private System.Windows.Forms.Label lblElapsedTime;
         public Dalroria.UI.Controls.Button btnStop;
@@ -53,7 +53,7 @@ namespace Sync.Client
             lblElapsedTime = new System.Windows.Forms.Label();
             pnlConsole = new Dalroria.UI.Controls.Panel();
             richTextBox = new System.Windows.Forms.RichTextBox();
-            pnlContent = new System.Windows.Forms.Panel();
+            pnlContent = new Dalroria.UI.Controls.Panel();
             propertyGrid = new System.Windows.Forms.PropertyGrid();
             pnlLeft.SuspendLayout();
             pnlStatusBar.SuspendLayout();

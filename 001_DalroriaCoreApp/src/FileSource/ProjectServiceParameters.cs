@@ -2,7 +2,7 @@ using System;
 
 namespace Dalroria.Core.App.FileSource
 {
-    public enum ProjectServiceFileType { Template, Script, File, Package, Custom }
+    public enum ProjectServiceFileType { Template, Script, File, Package, Custom, Application }
 
     public class ProjectServiceParameters
     {
@@ -11,7 +11,7 @@ namespace Dalroria.Core.App.FileSource
             return
                 type switch
                 {
-                    ProjectServiceFileType.File => new ProjectServiceParameters()
+                    ProjectServiceFileType.File or ProjectServiceFileType.Application => new ProjectServiceParameters()
                     {
                         FileType = type,
                         NodeSelector = "//Files/File",

@@ -12,6 +12,15 @@ public static class MonoCompat
         public int DeviceDpi => ScreenDpi;
     }
 
+    extension(PropertyGrid propertyGrid)
+    {
+        public Color ViewBorderColor
+        {
+            get => propertyGrid.LineColor;
+            set { }
+        }
+    }
+
     extension(Application)
     {
         public static bool SetHighDpiMode(HighDpiMode highDpiMode) => false;

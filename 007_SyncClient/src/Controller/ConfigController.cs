@@ -3,7 +3,7 @@ using Dalroria.Core.Base.Types;
 using Dalroria.Core.Security.Licensing;
 using Dalroria.Core.Sql.Client;
 using Dalroria.Core.Xml;
-using Dalroria.UI.App.License;
+using Dalroria.Core.Security.Client.Licensing;
 using Sync.Client.Cfg;
 
 namespace Sync.Client.Controller;

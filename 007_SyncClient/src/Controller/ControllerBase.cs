@@ -21,7 +21,7 @@ public abstract class ControllerBase
         ProgressWriter = progressWriter;
     }
 
-    public List<SyncTable> LoadTablesFromModel(Sync.Model.MappingObjects.Model model, int siteId, bool isUpload)
+    public List<SyncTable> LoadTablesFromModel(Sync.Model.MappingObjects.Model model, int siteId, bool isUpload = false)
     {
         var progress = ProgressWriter.Write($"načtení datového modelu " + model.Name, Color.Gray);
         var dbAdapter = DbAdapter;

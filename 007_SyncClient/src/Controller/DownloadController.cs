@@ -77,7 +77,7 @@ public class DownloadController : ControllerBase {
                     try {
                         var session = await StartDownload(sourceSite);
                         sessionUID = session.SessionUID;
-                        var model = Model.LoadFromXml(session.Model);
+                        var model = Sync.Model.MappingObjects.Model.LoadFromXml(session.Model);
                         var tables = LoadTablesFromModel(model, sourceSite.TargetSite.Id);
                         foreach (var table in tables) {
                             if (taskManager.CancellationToken.IsCancellationRequested) {

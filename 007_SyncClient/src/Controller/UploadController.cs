@@ -67,7 +67,7 @@ public class UploadController : ControllerBase {
                     var session = await StartUpload(selectedPublication);
                     sessionUID = session.SessionUID;
 
-                    var model = Model.LoadFromXml(session.Model);
+                    var model = Sync.Model.MappingObjects.Model.LoadFromXml(session.Model);
                     var tables = LoadTablesFromModel(model, selectedPublication.SourceSite.Id, true);
                     var currentTimestamp = GetCurrentTimestamp();
                     foreach (var table in tables) {

@@ -27,7 +27,7 @@ namespace Sync.Client.Views
       Menu.Add(new Button() { ImageKey = "key", ToolTip = "Zadat licenční klíč", Aligment = ItemAligment.Right, Command = commandEditLicense });
 
       this.console = console;
-      _ = UsedControls.Add(console.Parent);
+      UsedControls.Add(console.Parent);
     }
 
     public string ConsoleContent { get; set; }

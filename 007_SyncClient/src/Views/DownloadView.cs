@@ -34,7 +34,7 @@ namespace Sync.Client.Views
 
       this.controller = controller;
       this.consoleWriter = consoleWriter;
-      _ = UsedControls.Add(console);
+      UsedControls.Add(console);
 
       LoadSubTree();
     }

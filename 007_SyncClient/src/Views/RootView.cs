@@ -13,11 +13,11 @@ namespace Sync.Client.Views
 
     public RootView(IConsoleWriter consoleWriter, Control control) : base("Domů", "home")
     {
-      _ = UsedControls.Add(control);
+      UsedControls.Add(control);
       this.consoleWriter = consoleWriter;
     }
 
-    public override void Activate(object parameter)
+    public override void Activate(object parameter = null)
     {
       if (consoleWriter.IsLocked)
         return;

@@ -5,6 +5,7 @@ using Dalroria.UI.Controls.Views;
 using Sync.Client.Cfg;
 using Sync.Client.Controller;
 using Sync.Client.Presenters;
+using Button = Dalroria.UI.Controls.MenuItems.Button;
 
 namespace Sync.Client.Views;
 

@@ -1,5 +1,11 @@
+using System.Xml.Serialization;
+
 namespace Dalroria.Core.Security.Licensing
 {
+    /// <summary>
+    /// The XML type name leaves "LicenseInfo" to the applications' derived licences.
+    /// </summary>
+    [XmlType("LicenseInfoBase")]
     public class LicenseInfo
     {
         public int Id { get; set; }
