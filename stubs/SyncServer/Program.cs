@@ -1,0 +1,27 @@
+// Stand-in for the licence provider that Sync.Client and the installer reach as https://localhost:5443
+// (a licence's Provider "localhost"). It announces the sync service's gRPC port at /getgrpcconfig;
+// the licence server's /license/generate and /license/renew always refuse, so no licence is made.
+// TLS uses the certificate that stubs/start.sh makes and trusts (certs/cert.pem, certs/key.pem).
+// Usage: SyncServer [--port 5443] [--grpc-port 5444] [--certs certs]
+using System.Security.Cryptography.X509Certificates;
+
+string Arg(string name, string value) => args.SkipWhile(a => a != name).Skip(1).FirstOrDefault() ?? value;
+var port = int.Parse(Arg("--port", "5443"));
+var grpcPort = int.Parse(Arg("--grpc-port", "5444"));
+var certs = Arg("--certs", Path.Combine(AppContext.BaseDirectory, "certs"));
+var certificate = X509Certificate2.CreateFromPemFile(Path.Combine(certs, "cert.pem"), Path.Combine(certs, "key.pem"));
+
+var builder = WebApplication.CreateBuilder();
+builder.Logging.SetMinimumLevel(LogLevel.Warning);
+builder.WebHost.ConfigureKestrel(kestrel =>
+{
+    kestrel.ListenLocalhost(port, listen => listen.UseHttps(certificate));
+});
+var app = builder.Build();
+
+app.MapGet("/getgrpcconfig", () => Results.Json(new { port = grpcPort }));
+app.MapGet("/license/generate", () => Results.Text("Licenční server žádost odmítl.", statusCode: StatusCodes.Status403Forbidden));
+app.MapGet("/license/renew", () => Results.Text("Licenční server žádost odmítl.", statusCode: StatusCodes.Status403Forbidden));
+
+Console.WriteLine($"Licence provider stand-in on https://localhost:{port}");
+app.Run();
