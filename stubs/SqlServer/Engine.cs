@@ -1,0 +1,275 @@
+// The SQL Server stand-in's state and the statement forms it answers, each recognised by its shape.
+using System.Globalization;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn;
+
+public class TableColumn
+{
+    public string Name;
+    public string Type;
+    public bool Identity;
+}
+
+public class Table
+{
+    public string Schema = "dbo";
+    public string Name;
+    public List<TableColumn> Columns = new();
+    public List<object[]> Rows = new();
+    public int NextIdentity = 1;
+
+    public int Ordinal(string column)
+    {
+        var i = Columns.FindIndex(c => c.Name.Equals(column.Trim('[', ']'), StringComparison.OrdinalIgnoreCase));
+        return i >= 0 ? i : throw new SqlError($"Invalid column name '{column}'.");
+    }
+}
+
+public class Database
+{
+    public string Name;
+    public List<Table> Tables = new();
+    public Dictionary<string, object> Properties = new(StringComparer.OrdinalIgnoreCase);
+    public Dictionary<(string schema, string name), object> SchemaProperties = new();
+    public HashSet<string> Schemas = new(StringComparer.OrdinalIgnoreCase) { "dbo" };
+    public decimal? LastIdentity;
+}
+
+public class Engine
+{
+    private readonly Dictionary<string, Database> databases = new(StringComparer.OrdinalIgnoreCase);
+    private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
+
+    public void UseDatabase(string name)
+    {
+        lock (databases)
+        {
+            if (!databases.ContainsKey(name)) databases[name] = new Database { Name = name };
+        }
+    }
+
+    private static string Normalize(string sql) => Regex.Replace(sql.Trim().TrimEnd(';'), @"\s+", " ");
+
+    public List<Result> Execute(string databaseName, string sql, Dictionary<string, object> parameters)
+    {
+        lock (databases)
+        {
+            var db = databases[databaseName];
+            var results = new List<Result>();
+            foreach (var statement in Regex.Split(sql, @"\r?\n\s*(?=SELECT SCOPE_IDENTITY\(\))", Options))
+            {
+                results.Add(Statement(db, Normalize(statement), parameters));
+            }
+            return results;
+        }
+    }
+
+    public List<Result> Procedure(string databaseName, string name, Dictionary<string, object> p)
+    {
+        lock (databases)
+        {
+            var db = databases[databaseName];
+            string Text(string key) => p.TryGetValue(key, out var v) ? v as string : null;
+            var level0 = Text("@level0name");
+            switch (name.ToLowerInvariant())
+            {
+                case "sp_addextendedproperty":
+                case "sp_updateextendedproperty":
+                    if (level0 == null) db.Properties[Text("@name")] = p["@value"];
+                    else db.SchemaProperties[(level0.ToLowerInvariant(), Text("@name").ToLowerInvariant())] = p["@value"];
+                    return [new Result()];
+                case "sp_dropextendedproperty":
+                    if (level0 == null) db.Properties.Remove(Text("@name"));
+                    else db.SchemaProperties.Remove((level0.ToLowerInvariant(), Text("@name").ToLowerInvariant()));
+                    return [new Result()];
+            }
+            throw new SqlError($"Stand-in SQL Server does not support the procedure {name}.");
+        }
+    }
+
+    private static Result Scalar(string name, string type, object value)
+    {
+        var result = new Result();
+        result.Columns.Add(new Column(name, type));
+        result.Rows.Add([value]);
+        return result;
+    }
+
+    private Result Statement(Database db, string sql, Dictionary<string, object> p)
+    {
+        Match m;
+        if (Regex.IsMatch(sql, @"^SELECT COUNT\(\*\) FROM sys\.Tables$", Options))
+            return Scalar("", "int", db.Tables.Count);
+
+        if (Regex.IsMatch(sql, @"^SELECT @@SERVERNAME \+'\.'\+DB_NAME\(\) \+ ' \(' \+ USER \+ '\)'$", Options))
+            return Scalar("", "nvarchar", $"STANDIN.{db.Name} (dbo)");
+
+        if (Regex.IsMatch(sql, @"^SELECT SCOPE_IDENTITY\(\)$|^select @@identity$", Options))
+            return Scalar("", "float", db.LastIdentity.HasValue ? (object)(double)db.LastIdentity.Value : null);
+
+        if (Regex.IsMatch(sql, @"^select value from sys\.extended_properties where class=0 and name=@name$", Options))
+        {
+            var result = Scalar("value", "nvarchar", null);
+            result.Rows.Clear();
+            if (db.Properties.TryGetValue((string)p["@name"], out var v)) result.Rows.Add([v]);
+            return result;
+        }
+
+        if (Regex.IsMatch(sql, @"^select P\.Value from sys\.extended_properties P inner join sys\.schemas S on S\.schema_id=P\.major_id where P\.class=3 and S\.name=@schema and P\.name=@name$", Options))
+        {
+            var result = Scalar("Value", "nvarchar", null);
+            result.Rows.Clear();
+            if (db.SchemaProperties.TryGetValue((((string)p["@schema"]).ToLowerInvariant(), ((string)p["@name"]).ToLowerInvariant()), out var v)) result.Rows.Add([v]);
+            return result;
+        }
+
+        if (Regex.IsMatch(sql, @"^SELECT name, CAST\(value AS nvarchar\(4000\)\) FROM sys\.extended_properties WHERE class=0$", Options))
+        {
+            var result = new Result();
+            result.Columns.Add(new Column("name", "nvarchar"));
+            result.Columns.Add(new Column("value", "nvarchar"));
+            foreach (var (k, v) in db.Properties) result.Rows.Add([k, v]);
+            return result;
+        }
+
+        if ((m = Regex.Match(sql, @"^CREATE SCHEMA \[?(\w+)\]?$", Options)).Success)
+        {
+            db.Schemas.Add(m.Groups[1].Value);
+            return new Result();
+        }
+
+        if ((m = Regex.Match(sql, @"^CREATE TABLE (?:\[?(\w+)\]?\.)?\[?(\w+)\]? ?\((.*)\)$", Options)).Success)
+        {
+            var table = new Table { Schema = m.Groups[1].Success ? m.Groups[1].Value : "dbo", Name = m.Groups[2].Value };
+            if (Find(db, table.Schema, table.Name) != null) throw new SqlError($"There is already an object named '{table.Name}' in the database.");
+            foreach (var definition in SplitTopLevel(m.Groups[3].Value))
+            {
+                var parts = definition.Trim().Split(' ');
+                if (Regex.IsMatch(parts[0], "^(CONSTRAINT|PRIMARY|UNIQUE|FOREIGN)$", Options)) continue;
+                table.Columns.Add(new TableColumn { Name = parts[0].Trim('[', ']'), Type = Regex.Replace(parts[1], @"\(.*", "").ToLowerInvariant(), Identity = Regex.IsMatch(definition, @"\bidentity\b", Options) });
+            }
+            db.Tables.Add(table);
+            return new Result();
+        }
+
+        if ((m = Regex.Match(sql, @"^INSERT (?:INTO )?(?:\[?(\w+)\]?\.)?\[?(\w+)\]? ?\((.*?)\) ?VALUES ?\((.*)\)$", Options)).Success)
+        {
+            var table = Get(db, m.Groups[1].Value, m.Groups[2].Value);
+            var columns = m.Groups[3].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
+            var values = SplitTopLevel(m.Groups[4].Value).Select(v => Value(v.Trim(), p)).ToList();
+            var row = new object[table.Columns.Count];
+            for (var i = 0; i < columns.Count; i++) row[columns[i]] = values[i];
+            var identity = table.Columns.FindIndex(c => c.Identity);
+            if (identity >= 0)
+            {
+                row[identity] = table.NextIdentity++;
+                db.LastIdentity = (int)row[identity];
+            }
+            table.Rows.Add(row);
+            return new Result { RowCount = 1 };
+        }
+
+        if ((m = Regex.Match(sql, @"^SELECT (.+?) FROM (?:\[?(\w+)\]?\.)?\[?(\w+)\]?(?: WHERE (.+?))?(?: ORDER BY (\w+))?$", Options)).Success)
+        {
+            var table = Get(db, m.Groups[2].Value, m.Groups[3].Value);
+            var rows = Where(table, m.Groups[4].Value, p);
+            if (m.Groups[5].Success) { var o = table.Ordinal(m.Groups[5].Value); rows = rows.OrderBy(r => r[o]).ToList(); }
+            var result = new Result();
+            if (m.Groups[1].Value.Equals("COUNT(*)", StringComparison.OrdinalIgnoreCase)) return Scalar("", "int", rows.Count);
+            var ordinals = m.Groups[1].Value == "*" ? Enumerable.Range(0, table.Columns.Count).ToList() : m.Groups[1].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
+            foreach (var o in ordinals) result.Columns.Add(new Column(table.Columns[o].Name, table.Columns[o].Type));
+            foreach (var row in rows) result.Rows.Add(ordinals.Select(o => row[o]).ToArray());
+            return result;
+        }
+
+        if ((m = Regex.Match(sql, @"^UPDATE (?:\[?(\w+)\]?\.)?\[?(\w+)\]? SET (.+?)(?: WHERE (.+))?$", Options)).Success)
+        {
+            var table = Get(db, m.Groups[1].Value, m.Groups[2].Value);
+            var rows = Where(table, m.Groups[4].Value, p);
+            foreach (var assignment in SplitTopLevel(m.Groups[3].Value))
+            {
+                var pair = assignment.Split('=', 2);
+                var o = table.Ordinal(pair[0].Trim());
+                var value = Value(pair[1].Trim(), p);
+                foreach (var row in rows) row[o] = value;
+            }
+            return new Result { RowCount = rows.Count };
+        }
+
+        if ((m = Regex.Match(sql, @"^DELETE (?:FROM )?(?:\[?(\w+)\]?\.)?\[?(\w+)\]?(?: WHERE (.+))?$", Options)).Success)
+        {
+            var table = Get(db, m.Groups[1].Value, m.Groups[2].Value);
+            var rows = Where(table, m.Groups[3].Value, p);
+            table.Rows.RemoveAll(rows.Contains);
+            return new Result { RowCount = rows.Count };
+        }
+
+        if ((m = Regex.Match(sql, @"^SELECT (@\w+|'(?:[^']|'')*'|-?\d+)(?: AS (\w+))?$", Options)).Success)
+        {
+            var value = Value(m.Groups[1].Value, p);
+            return Scalar(m.Groups[2].Value, TypeOf(value), value);
+        }
+
+        throw new SqlError("Stand-in SQL Server does not support this statement: " + sql);
+    }
+
+    private static string TypeOf(object value) => value switch
+    {
+        int => "int", long => "bigint", short => "smallint", byte => "tinyint", bool => "bit", double or float or decimal => "float",
+        DateTime => "datetime", Guid => "uniqueidentifier", byte[] => "binary", _ => "nvarchar"
+    };
+
+    private static Table Find(Database db, string schema, string name) =>
+        db.Tables.FirstOrDefault(t => t.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && t.Schema.Equals(string.IsNullOrEmpty(schema) ? "dbo" : schema, StringComparison.OrdinalIgnoreCase));
+
+    private static Table Get(Database db, string schema, string name) =>
+        Find(db, schema, name) ?? throw new SqlError($"Invalid object name '{name}'.");
+
+    private static List<object[]> Where(Table table, string condition, Dictionary<string, object> p)
+    {
+        if (string.IsNullOrEmpty(condition)) return table.Rows.ToList();
+        var tests = Regex.Split(condition, @"\s+AND\s+", RegexOptions.IgnoreCase).Select(c =>
+        {
+            var m = Regex.Match(c.Trim(), @"^\[?(\w+)\]?\s*(=|<>|>|<|>=|<=)\s*(.+)$");
+            if (!m.Success) throw new SqlError("Stand-in SQL Server does not support this condition: " + c);
+            return (ordinal: table.Ordinal(m.Groups[1].Value), op: m.Groups[2].Value, value: Value(m.Groups[3].Value.Trim(), p));
+        }).ToList();
+        return table.Rows.Where(r => tests.All(t => Compare(r[t.ordinal], t.op, t.value))).ToList();
+    }
+
+    private static bool Compare(object left, string op, object right)
+    {
+        if (left == null || right == null) return false;
+        int c = left is string || right is string
+            ? string.Compare(Convert.ToString(left, CultureInfo.InvariantCulture), Convert.ToString(right, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
+            : Convert.ToDecimal(left).CompareTo(Convert.ToDecimal(right));
+        return op switch { "=" => c == 0, "<>" => c != 0, ">" => c > 0, "<" => c < 0, ">=" => c >= 0, _ => c <= 0 };
+    }
+
+    private static object Value(string text, Dictionary<string, object> p)
+    {
+        if (text.StartsWith('@')) return p.TryGetValue(text, out var v) ? v : throw new SqlError($"Must declare the scalar variable \"{text}\".");
+        if (text.Equals("NULL", StringComparison.OrdinalIgnoreCase)) return null;
+        if (text.StartsWith("N'") || text.StartsWith('\'')) return text[(text.IndexOf('\'') + 1)..^1].Replace("''", "'");
+        if (int.TryParse(text, out var i)) return i;
+        if (decimal.TryParse(text, NumberStyles.Number, CultureInfo.InvariantCulture, out var d)) return d;
+        throw new SqlError("Stand-in SQL Server does not support this value: " + text);
+    }
+
+    private static List<string> SplitTopLevel(string text)
+    {
+        var parts = new List<string>();
+        int depth = 0, start = 0;
+        var quoted = false;
+        for (var i = 0; i < text.Length; i++)
+        {
+            if (text[i] == '\'') quoted = !quoted;
+            else if (!quoted && text[i] == '(') depth++;
+            else if (!quoted && text[i] == ')') depth--;
+            else if (!quoted && depth == 0 && text[i] == ',') { parts.Add(text[start..i]); start = i + 1; }
+        }
+        parts.Add(text[start..]);
+        return parts;
+    }
+}

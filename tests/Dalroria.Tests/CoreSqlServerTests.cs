@@ -1,0 +1,91 @@
+using Dalroria.Core.Sql.Client;
+using Dalroria.Core.Sql.Tools;
+using Xunit;
+
+namespace Dalroria.Tests;
+
+[Collection("UI")]
+public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
+{
+    public class Item
+    {
+        public int Id { get; set; }
+        public string Name { get; set; }
+        public int? Amount { get; set; }
+    }
+
+    private DbAdapter Adapter(string database)
+    {
+        var adapter = new DbAdapter(server.Config(database));
+        adapter.CreateCommand("CREATE TABLE Item (Id int identity, Name nvarchar(50), Amount int)").ExecuteNonQuery();
+        return adapter;
+    }
+
+    [Fact]
+    public void AdapterConnectsAndKeepsVersionsAndProperties()
+    {
+        var adapter = new DbAdapter(server.Config("Props"));
+        Assert.False(adapter.TestConnection());
+        adapter.CreateCommand("CREATE TABLE T (A int)").ExecuteNonQuery();
+        Assert.True(adapter.TestConnection());
+        Assert.Equal("STANDIN.Props (dbo)", adapter.GetConnectionInfo());
+
+        Assert.Equal(new Version(), adapter.GetVersion());
+        adapter.SetVersion(new Version(1, 2, 3));
+        adapter.SetVersion(new Version(1, 2, 4));
+        adapter.SetVersion(new Version(2, 0, 0), "sales");
+        Assert.Equal(new Version(1, 2, 4), adapter.GetVersion());
+        Assert.Equal(new Version(2, 0, 0), adapter.GetVersion("sales"));
+
+        adapter.SetDbProperty("Owner", "Dalroria");
+        Assert.Equal("Dalroria", adapter.GetDbProperty("Owner"));
+        adapter.DeleteDbProperty("Owner");
+        adapter.DeleteSchemaProperty("sales", "Version");
+        Assert.Null(adapter.GetDbProperty("Owner"));
+        Assert.Equal(new Version(), adapter.GetVersion("sales"));
+        Assert.False(new DbAdapter(new SqlConfig { Server = "127.0.0.1,1", Database = "x", ConnectionTimeout = 1 }).TestConnection());
+    }
+
+    [Fact]
+    public async Task CommandsExecuteAndMapRows()
+    {
+        var adapter = Adapter("Commands");
+        Assert.Equal(1, adapter.CreateCommand("INSERT INTO Item (Name, Amount) VALUES (@Name, @Amount)").AddParameter("@Name", "a").AddParameter("@Amount", 10).ExecuteNonQuery());
+        Assert.Equal(2, adapter.CreateCommand("INSERT INTO Item (Name, Amount) VALUES (@Name, @Amount)").AddParameter("@Name", "b").AddParameter("@Amount", null).ExecuteIdentity());
+        Assert.Equal(3, await adapter.CreateCommand("INSERT INTO Item (Name) VALUES (@Name)").AddParameter("@Name", "c").ExecuteIdentityAsync());
+        Assert.Equal(1, await adapter.CreateCommand("UPDATE Item SET Amount = @Amount WHERE Id = @Id").AddParameter("@Amount", 30).AddParameter("@Id", 3).ExecuteNonQueryAsync());
+
+        Assert.Equal(3, adapter.CreateCommand("SELECT COUNT(*) FROM Item").ExecuteScalar<int>());
+        Assert.Equal("b", await adapter.CreateCommandInterpolated($"SELECT Name FROM Item WHERE Id = {2}").ExecuteScalarAsync<string>());
+        var item = adapter.CreateCommand("SELECT * FROM Item WHERE Id = @Id").AddParameter("@Id", 1).ExecuteObject<Item>();
+        Assert.Equal(("a", 10), (item.Name, item.Amount));
+        Assert.Null((await adapter.CreateCommand("SELECT Id, Name, Amount FROM Item WHERE Id = 2").ExecuteObjectAsync<Item>()).Amount);
+        Assert.Null(adapter.CreateCommand("SELECT * FROM Item WHERE Id = 9").ExecuteObject<Item>(allowNull: true));
+        Assert.Throws<Exception>(() => adapter.CreateCommand("SELECT * FROM Item").ExecuteObject<Item>());
+        Assert.Equal(new[] { "a", "b", "c" }, adapter.CreateCommand("SELECT * FROM Item ORDER BY Id").ExecuteList<Item>().Select(i => i.Name));
+        Assert.Equal(new[] { 30 }, (await adapter.CreateCommand("SELECT Amount FROM Item WHERE Amount > 10").ExecuteListAsync(r => r.GetInt32(0))));
+        var error = Assert.ThrowsAny<Exception>(() => adapter.CreateCommand("MERGE Item").ExecuteNonQuery());
+        Assert.Contains("does not support", error.Message);
+    }
+
+    [Fact]
+    public void SyncClientConnectsWithItsEncryptedPassword()
+    {
+        var name = $"sql{Guid.NewGuid():N}.config.xml";
+        var path = Path.Combine(Application.StartupPath, name);
+        File.WriteAllText(path, $"<Config><License /><Sql><Server>127.0.0.1,{server.Port}</Server><Database>Client</Database><Uid>sync</Uid></Sql><Uploader /><Downloader /></Config>");
+        using (var services = Sync.Client.Startup.GetServiceProvider(new System.Windows.Forms.RichTextBox(), name))
+        {
+            Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<Sync.Client.Cfg.ConfigPresenter>(services).SqlPassword = "Heslo";
+            Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<Sync.Client.Controller.ConfigController>(services).SaveConfig();
+        }
+
+        using (var services = Sync.Client.Startup.GetServiceProvider(null, name))
+        {
+            var config = Microsoft.Extensions.DependencyInjection.ServiceProviderServiceExtensions.GetRequiredService<Sync.Client.Cfg.Config>(services);
+            Assert.NotEqual("Heslo", config.Sql.Pwd);
+            Assert.Equal("STANDIN.Client (dbo)", new DbAdapter(config.Sql).GetConnectionInfo());
+        }
+        File.Delete(path);
+    }
+}
