@@ -9,15 +9,41 @@ public class TableColumn
     public string Name;
     public string Type;
     public bool Identity;
+    public bool Computed;
+    public int Length;
+    public int Precision;
+    public int Scale;
+    public string Default;
+    public string Source;
+
+    public short MaxLength => Type switch
+    {
+        "int" => 4, "smallint" => 2, "tinyint" => 1, "bigint" => 8, "bit" => 1, "datetime" or "float" or "money" or "timestamp" => 8,
+        "uniqueidentifier" => 16, "date" => 3, "decimal" or "numeric" => (short)(Precision <= 9 ? 5 : Precision <= 19 ? 9 : Precision <= 28 ? 13 : 17),
+        "nvarchar" or "nchar" => (short)(Length < 0 ? -1 : Length * 2), _ => (short)Length
+    };
+
+    public byte TypePrecision => Type switch
+    {
+        "int" => 10, "smallint" => 5, "tinyint" => 3, "bigint" => 19, "bit" => 1, "datetime" => 23, "float" => 53, "money" => 19, "decimal" or "numeric" => (byte)Precision, _ => 0
+    };
+
+    public byte TypeScale => Type switch { "datetime" => 3, "money" => 4, "decimal" or "numeric" => (byte)Scale, _ => 0 };
 }
 
 public class Table
 {
+    public int Id;
     public string Schema = "dbo";
     public string Name;
     public List<TableColumn> Columns = new();
     public List<object[]> Rows = new();
     public int NextIdentity = 1;
+    public List<string> PrimaryKey = new();
+    public List<string> References = new();
+    public List<string> Indexes = new();
+    public Table ViewOf;
+    public string SelectList;
 
     public int Ordinal(string column)
     {
@@ -34,9 +60,19 @@ public class Database
     public Dictionary<(string schema, string name), object> SchemaProperties = new();
     public HashSet<string> Schemas = new(StringComparer.OrdinalIgnoreCase) { "dbo" };
     public decimal? LastIdentity;
+    public List<Table> Views = new();
+    public long RowVersion = 2000;
+    public int NextId = 1000;
+
+    public byte[] NextRowVersion()
+    {
+        var bytes = BitConverter.GetBytes(++RowVersion);
+        Array.Reverse(bytes);
+        return bytes;
+    }
 }
 
-public class Engine
+public partial class Engine
 {
     private readonly Dictionary<string, Database> databases = new(StringComparer.OrdinalIgnoreCase);
     private const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.Singleline;
@@ -139,33 +175,16 @@ public class Engine
             return new Result();
         }
 
-        if ((m = Regex.Match(sql, @"^CREATE TABLE (?:\[?(\w+)\]?\.)?\[?(\w+)\]? ?\((.*)\)$", Options)).Success)
-        {
-            var table = new Table { Schema = m.Groups[1].Success ? m.Groups[1].Value : "dbo", Name = m.Groups[2].Value };
-            if (Find(db, table.Schema, table.Name) != null) throw new SqlError($"There is already an object named '{table.Name}' in the database.");
-            foreach (var definition in SplitTopLevel(m.Groups[3].Value))
-            {
-                var parts = definition.Trim().Split(' ');
-                if (Regex.IsMatch(parts[0], "^(CONSTRAINT|PRIMARY|UNIQUE|FOREIGN)$", Options)) continue;
-                table.Columns.Add(new TableColumn { Name = parts[0].Trim('[', ']'), Type = Regex.Replace(parts[1], @"\(.*", "").ToLowerInvariant(), Identity = Regex.IsMatch(definition, @"\bidentity\b", Options) });
-            }
-            db.Tables.Add(table);
-            return new Result();
-        }
+        var catalog = Catalog(db, sql, p);
+        if (catalog != null) return catalog;
 
         if ((m = Regex.Match(sql, @"^INSERT (?:INTO )?(?:\[?(\w+)\]?\.)?\[?(\w+)\]? ?\((.*?)\) ?VALUES ?\((.*)\)$", Options)).Success)
         {
             var table = Get(db, m.Groups[1].Value, m.Groups[2].Value);
             var columns = m.Groups[3].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
             var values = SplitTopLevel(m.Groups[4].Value).Select(v => Value(v.Trim(), p)).ToList();
-            var row = new object[table.Columns.Count];
+            var row = NewRow(db, table);
             for (var i = 0; i < columns.Count; i++) row[columns[i]] = values[i];
-            var identity = table.Columns.FindIndex(c => c.Identity);
-            if (identity >= 0)
-            {
-                row[identity] = table.NextIdentity++;
-                db.LastIdentity = (int)row[identity];
-            }
             table.Rows.Add(row);
             return new Result { RowCount = 1 };
         }
@@ -194,6 +213,7 @@ public class Engine
                 var value = Value(pair[1].Trim(), p);
                 foreach (var row in rows) row[o] = value;
             }
+            Stamp(db, table, rows);
             return new Result { RowCount = rows.Count };
         }
 
@@ -220,10 +240,10 @@ public class Engine
         DateTime => "datetime", Guid => "uniqueidentifier", byte[] => "binary", _ => "nvarchar"
     };
 
-    private static Table Find(Database db, string schema, string name) =>
+    internal static Table Find(Database db, string schema, string name) =>
         db.Tables.FirstOrDefault(t => t.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && t.Schema.Equals(string.IsNullOrEmpty(schema) ? "dbo" : schema, StringComparison.OrdinalIgnoreCase));
 
-    private static Table Get(Database db, string schema, string name) =>
+    internal static Table Get(Database db, string schema, string name) =>
         Find(db, schema, name) ?? throw new SqlError($"Invalid object name '{name}'.");
 
     private static List<object[]> Where(Table table, string condition, Dictionary<string, object> p)
@@ -247,7 +267,7 @@ public class Engine
         return op switch { "=" => c == 0, "<>" => c != 0, ">" => c > 0, "<" => c < 0, ">=" => c >= 0, _ => c <= 0 };
     }
 
-    private static object Value(string text, Dictionary<string, object> p)
+    internal static object Value(string text, Dictionary<string, object> p)
     {
         if (text.StartsWith('@')) return p.TryGetValue(text, out var v) ? v : throw new SqlError($"Must declare the scalar variable \"{text}\".");
         if (text.Equals("NULL", StringComparison.OrdinalIgnoreCase)) return null;
@@ -257,7 +277,7 @@ public class Engine
         throw new SqlError("Stand-in SQL Server does not support this value: " + text);
     }
 
-    private static List<string> SplitTopLevel(string text)
+    internal static List<string> SplitTopLevel(string text)
     {
         var parts = new List<string>();
         int depth = 0, start = 0;
