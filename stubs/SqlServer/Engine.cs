@@ -120,6 +120,7 @@ public partial class Engine
                     else db.SchemaProperties.Remove((level0.ToLowerInvariant(), Text("@name").ToLowerInvariant()));
                     return [new Result()];
             }
+            if (name.Equals("sp_describe_undeclared_parameters", StringComparison.OrdinalIgnoreCase)) return [DescribeParameters(db, Normalize(Text("@tsql")))];
             throw new SqlError($"Stand-in SQL Server does not support the procedure {name}.");
         }
     }
@@ -232,6 +233,40 @@ public partial class Engine
         }
 
         throw new SqlError("Stand-in SQL Server does not support this statement: " + sql);
+    }
+
+    private static readonly Dictionary<string, int> SystemTypes = new()
+    {
+        ["int"] = 56, ["smallint"] = 52, ["tinyint"] = 48, ["bigint"] = 127, ["bit"] = 104, ["nvarchar"] = 231, ["varchar"] = 167, ["decimal"] = 106, ["numeric"] = 108,
+        ["money"] = 60, ["datetime"] = 61, ["uniqueidentifier"] = 36, ["varbinary"] = 165, ["timestamp"] = 189, ["float"] = 62, ["date"] = 40, ["nchar"] = 239, ["char"] = 175
+    };
+
+    /// <summary>
+    /// The parameters of a statement with the type of the column each one is compared with,
+    /// assigned to or inserted into.
+    /// </summary>
+    private static Result DescribeParameters(Database db, string sql)
+    {
+        var m = Regex.Match(sql, @"^(?:SELECT .+? FROM|UPDATE|DELETE (?:FROM )?|INSERT (?:INTO )?)\s*(?:\[?(\w+)\]?\.)?\[?(\w+)\]?", Options);
+        var table = m.Success ? Find(db, m.Groups[1].Value, m.Groups[2].Value) : null;
+        var insert = Regex.Match(sql, @"\((.*?)\) ?VALUES ?\((.*)\)$", Options);
+        var result = new Result();
+        result.Columns.AddRange([new Column("parameter_ordinal", "int"), new Column("name", "nvarchar"), new Column("suggested_system_type_id", "int"), new Column("suggested_system_type_name", "nvarchar"), new Column("suggested_max_length", "smallint")]);
+        var names = Regex.Matches(sql, @"@\w+").Select(x => x.Value).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
+        foreach (var name in names)
+        {
+            string column = Regex.Match(sql, $@"\[?(\w+)\]?\s*(?:=|<>|<=|>=|<|>)\s*{name}\b", Options) is { Success: true } c ? c.Groups[1].Value : null;
+            if (column == null && insert.Success)
+            {
+                var values = SplitTopLevel(insert.Groups[2].Value).Select(v => v.Trim()).ToList();
+                var i = values.FindIndex(v => v.Equals(name, StringComparison.OrdinalIgnoreCase));
+                if (i >= 0) column = insert.Groups[1].Value.Split(',')[i].Trim();
+            }
+            var definition = table == null || column == null ? null : table.Columns.FirstOrDefault(x => x.Name.Equals(column.Trim('[', ']'), StringComparison.OrdinalIgnoreCase));
+            var type = definition?.Type ?? "nvarchar";
+            result.Rows.Add([result.Rows.Count + 1, name, SystemTypes.GetValueOrDefault(type, 231), type, definition?.MaxLength ?? (short)8000]);
+        }
+        return result;
     }
 
     private static string TypeOf(object value) => value switch

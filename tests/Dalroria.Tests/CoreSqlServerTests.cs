@@ -88,4 +88,38 @@ public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         }
         File.Delete(path);
     }
+
+    [Fact]
+    public void DiscoveredParametersTakeColumnTypesAndAreCached()
+    {
+        var adapter = Adapter("Discover");
+        var cache = new ParameterCache();
+        const string sql = "INSERT INTO Item (Name, Amount) VALUES (@Name, @Amount)";
+
+        var first = adapter.CreateCommand(sql).DiscoverParameters(cache);
+        Assert.Equal(new[] { "@Name:NVarChar:100", "@Amount:Int:4" }, first.Command.Parameters.Cast<Microsoft.Data.SqlClient.SqlParameter>().Select(x => $"{x.ParameterName}:{x.SqlDbType}:{x.Size}"));
+        Assert.True(cache.Contains(sql));
+        first.AddParameterValues("x", 5).ExecuteNonQuery();
+
+        var second = adapter.CreateCommand(sql).DiscoverParameters(cache).SetParametrValue("Name", "y").SetParametrValue("@Amount", 6);
+        Assert.NotSame(first.Command.Parameters[0], second.Command.Parameters[0]);
+        second.ExecuteNonQuery();
+        Assert.Equal(11, adapter.CreateCommand("SELECT Amount FROM Item").ExecuteList(r => r.GetInt32(0)).Sum());
+        Assert.Equal(6, adapter.CreateCommand("SELECT Amount FROM Item WHERE Name = @Name").DiscoverParameters().SetParametrValue("Name", "y").ExecuteScalar<int>());
+    }
+
+    [Fact]
+    public void ExtendedPropertiesBecomeConfigurationValues()
+    {
+        var adapter = new DbAdapter(server.Config("Settings"));
+        adapter.SetDbProperty("Mail", "info@example.cz");
+        adapter.SetVersion(new Version(3, 1, 0));
+        var builder = new Dalroria.Core.Sql.CfgProvider.SqlConfigurationBuilder();
+        Microsoft.Extensions.Configuration.MemoryConfigurationBuilderExtensions.AddInMemoryCollection(builder, new Dictionary<string, string> { ["Sql:Server"] = $"127.0.0.1,{server.Port}", ["Sql:Database"] = "Settings", ["Sql:Uid"] = "sa", ["Sql:Pwd"] = "x" });
+        Dalroria.Core.Sql.CfgProvider.SqlConfigurationExtensions.AddExtendedProperties(builder, "Db", null);
+
+        var configuration = builder.Build();
+        Assert.Equal("info@example.cz", configuration["Db:Mail"]);
+        Assert.Equal("3.1.0", configuration["Db:Version"]);
+    }
 }
