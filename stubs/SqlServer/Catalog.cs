@@ -35,7 +35,7 @@ public partial class Engine
 
     private static TableColumn ParseColumn(string definition)
     {
-        var m = Regex.Match(definition.Trim(), @"^\[?(\w+)\]?\s+(?:AS\s+(\(.*\))|(\w+)(?:\s*\(\s*(max|\d+)\s*(?:,\s*(\d+))?\s*\))?(.*))$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        var m = Regex.Match(definition.Trim(), @"^\[?(@?\w+)\]?\s+(?:AS\s+(\(.*\))|(\w+)(?:\s*\(\s*(max|\d+)\s*(?:,\s*(\d+))?\s*\))?(.*))$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         if (!m.Success) throw new SqlError("Stand-in SQL Server does not support this column definition: " + definition);
         if (m.Groups[2].Success) return new TableColumn { Name = m.Groups[1].Value, Type = "int", Computed = true, Source = m.Groups[2].Value };
         var type = m.Groups[3].Value.ToLowerInvariant();
@@ -84,6 +84,19 @@ public partial class Engine
                 if ((c = Regex.Match(definition, $@"\bREFERENCES {Name}", options)).Success) table.References.Add(Get(db, c.Groups[1].Value, c.Groups[2].Value).Name);
             }
             db.Tables.Add(table);
+            return new Result();
+        }
+
+        if ((m = Regex.Match(sql, $@"^CREATE PROC(?:EDURE)? {Name} ?(.*?) AS (.+)$", options)).Success)
+        {
+            var procedure = new StoredProcedure { Schema = m.Groups[1].Success ? m.Groups[1].Value : "dbo", Name = m.Groups[2].Value, Body = m.Groups[4].Value };
+            foreach (var definition in SplitTopLevel(m.Groups[3].Value.Trim().Trim('(', ')')).Where(d => d.Trim().Length > 0))
+            {
+                var parameter = ParseColumn(Regex.Replace(definition, @"\s+(OUTPUT|OUT)\b", "", options).Replace("=", " default "));
+                procedure.Parameters.Add(parameter);
+                if (Regex.IsMatch(definition, @"\b(OUTPUT|OUT)\b", options)) procedure.Outputs.Add(parameter.Name);
+            }
+            db.Procedures.Add(procedure);
             return new Result();
         }
 
@@ -181,6 +194,36 @@ public partial class Engine
         }
 
         return null;
+    }
+
+    private static readonly Dictionary<string, short> ManagedTypes = new()
+    {
+        ["bigint"] = 0, ["binary"] = 1, ["bit"] = 2, ["char"] = 3, ["datetime"] = 4, ["decimal"] = 5, ["numeric"] = 5, ["float"] = 6, ["int"] = 8, ["money"] = 9,
+        ["nchar"] = 10, ["nvarchar"] = 12, ["real"] = 13, ["uniqueidentifier"] = 14, ["smallint"] = 16, ["timestamp"] = 19, ["tinyint"] = 20, ["varbinary"] = 21,
+        ["varchar"] = 22, ["xml"] = 25, ["date"] = 31, ["datetime2"] = 33
+    };
+
+    /// <summary>
+    /// The rows of sys.sp_procedure_params_100_managed, which SqlCommandBuilder.DeriveParameters reads:
+    /// the return value first, then the parameters in order.
+    /// </summary>
+    private static Result ProcedureParameters(Database db, string name, string schema)
+    {
+        var procedure = db.Procedures.FirstOrDefault(x => x.Name.Equals(name, StringComparison.OrdinalIgnoreCase) && (schema == null || x.Schema.Equals(schema, StringComparison.OrdinalIgnoreCase)))
+            ?? throw new SqlError($"Could not find stored procedure '{name}'.");
+        var result = new Result();
+        foreach (var (column, type) in new[] { ("PARAMETER_NAME", "nvarchar"), ("PARAMETER_TYPE", "smallint"), ("MANAGED_DATA_TYPE", "smallint"), ("CHARACTER_MAXIMUM_LENGTH", "int"), ("NUMERIC_PRECISION", "smallint"),
+            ("NUMERIC_SCALE", "smallint"), ("TYPE_NAME", "nvarchar"), ("XML_CATALOGNAME", "nvarchar"), ("XML_SCHEMANAME", "nvarchar"), ("XML_SCHEMACOLLECTIONNAME", "nvarchar"), ("SS_DATETIME_PRECISION", "smallint") })
+        {
+            result.Columns.Add(new Column(column, type));
+        }
+        result.Rows.Add(["@RETURN_VALUE", (short)4, (short)8, null, (short)10, (short)0, "int", null, null, null, null]);
+        foreach (var p in procedure.Parameters)
+        {
+            int? length = p.Type is "nvarchar" or "nchar" or "varchar" or "char" or "varbinary" or "binary" ? (p.Length < 0 ? 0 : p.Length) : null;
+            result.Rows.Add([p.Name, (short)(procedure.Outputs.Contains(p.Name) ? 2 : 1), ManagedTypes.GetValueOrDefault(p.Type, (short)23), length, (short)p.TypePrecision, (short)p.TypeScale, p.Type, null, null, null, null]);
+        }
+        return result;
     }
 
     /// <summary>

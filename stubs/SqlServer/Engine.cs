@@ -61,6 +61,7 @@ public class Database
     public HashSet<string> Schemas = new(StringComparer.OrdinalIgnoreCase) { "dbo" };
     public decimal? LastIdentity;
     public List<Table> Views = new();
+    public List<StoredProcedure> Procedures = new();
     public long RowVersion = 2000;
     public int NextId = 1000;
 
@@ -70,6 +71,15 @@ public class Database
         Array.Reverse(bytes);
         return bytes;
     }
+}
+
+public class StoredProcedure
+{
+    public string Schema;
+    public string Name;
+    public List<TableColumn> Parameters = new();
+    public HashSet<string> Outputs = new(StringComparer.OrdinalIgnoreCase);
+    public string Body;
 }
 
 public partial class Engine
@@ -121,6 +131,15 @@ public partial class Engine
                     return [new Result()];
             }
             if (name.Equals("sp_describe_undeclared_parameters", StringComparison.OrdinalIgnoreCase)) return [DescribeParameters(db, Normalize(Text("@tsql")))];
+            var procedureName = name.Split('.').Last().Trim('[', ']');
+            if (procedureName.Equals("sp_procedure_params_100_managed", StringComparison.OrdinalIgnoreCase)) return [ProcedureParameters(db, Text("@procedure_name"), Text("@procedure_schema"))];
+            var procedure = db.Procedures.FirstOrDefault(x => x.Name.Equals(procedureName, StringComparison.OrdinalIgnoreCase));
+            if (procedure != null)
+            {
+                var arguments = new Dictionary<string, object>(p, StringComparer.OrdinalIgnoreCase);
+                foreach (var parameter in procedure.Parameters.Where(x => !arguments.ContainsKey(x.Name))) arguments[parameter.Name] = parameter.Default == null ? null : Default(parameter.Default);
+                return [Statement(db, Normalize(procedure.Body), arguments)];
+            }
             throw new SqlError($"Stand-in SQL Server does not support the procedure {name}.");
         }
     }

@@ -106,6 +106,12 @@ public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         second.ExecuteNonQuery();
         Assert.Equal(11, adapter.CreateCommand("SELECT Amount FROM Item").ExecuteList(r => r.GetInt32(0)).Sum());
         Assert.Equal(6, adapter.CreateCommand("SELECT Amount FROM Item WHERE Name = @Name").DiscoverParameters().SetParametrValue("Name", "y").ExecuteScalar<int>());
+
+        adapter.CreateCommand("CREATE PROCEDURE GetAmount @Name nvarchar(50), @Min int = 0 AS SELECT Amount FROM Item WHERE Name = @Name AND Amount > @Min").ExecuteNonQuery();
+        var procedure = adapter.CreateCommand("EXEC GetAmount").DiscoverParameters(cache);
+        Assert.Equal(new[] { "@Name:NVarChar:50", "@Min:Int:0" }, procedure.Command.Parameters.Cast<Microsoft.Data.SqlClient.SqlParameter>().Select(x => $"{x.ParameterName}:{x.SqlDbType}:{x.Size}"));
+        Assert.Equal(5, procedure.AddParameterValues("x", 1).ExecuteScalar<int>());
+        Assert.True(cache.Contains("GetAmount"));
     }
 
     [Fact]
