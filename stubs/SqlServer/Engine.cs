@@ -195,7 +195,7 @@ public partial class Engine
             return new Result();
         }
 
-        var catalog = Catalog(db, sql, p);
+        var catalog = Catalog(db, sql, p) ?? SyncPath(db, sql, p);
         if (catalog != null) return catalog;
 
         if ((m = Regex.Match(sql, @"^INSERT (?:INTO )?(?:\[?(\w+)\]?\.)?\[?(\w+)\]? ?\((.*?)\) ?VALUES ?\((.*)\)$", Options)).Success)
@@ -204,7 +204,7 @@ public partial class Engine
             var columns = m.Groups[3].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
             var values = SplitTopLevel(m.Groups[4].Value).Select(v => Value(v.Trim(), p)).ToList();
             var row = NewRow(db, table);
-            for (var i = 0; i < columns.Count; i++) row[columns[i]] = values[i];
+            for (var i = 0; i < columns.Count; i++) row[columns[i]] = Coerce(table.Columns[columns[i]], values[i]);
             table.Rows.Add(row);
             return new Result { RowCount = 1 };
         }
@@ -305,7 +305,7 @@ public partial class Engine
         if (string.IsNullOrEmpty(condition)) return table.Rows.ToList();
         var tests = Regex.Split(condition, @"\s+AND\s+", RegexOptions.IgnoreCase).Select(c =>
         {
-            var m = Regex.Match(c.Trim(), @"^\[?(\w+)\]?\s*(=|<>|>|<|>=|<=)\s*(.+)$");
+            var m = Regex.Match(c.Trim(), @"^\[?(\w+)\]?\s*(<=|>=|<>|=|<|>)\s*(.+)$");
             if (!m.Success) throw new SqlError("Stand-in SQL Server does not support this condition: " + c);
             return (ordinal: table.Ordinal(m.Groups[1].Value), op: m.Groups[2].Value, value: Value(m.Groups[3].Value.Trim(), p));
         }).ToList();
@@ -315,7 +315,9 @@ public partial class Engine
     private static bool Compare(object left, string op, object right)
     {
         if (left == null || right == null) return false;
-        int c = left is string || right is string
+        int c = left is byte[] lb && right is byte[] rb
+            ? string.CompareOrdinal(Convert.ToHexString(lb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'), Convert.ToHexString(rb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'))
+            : left is string || right is string
             ? string.Compare(Convert.ToString(left, CultureInfo.InvariantCulture), Convert.ToString(right, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
             : Convert.ToDecimal(left).CompareTo(Convert.ToDecimal(right));
         return op switch { "=" => c == 0, "<>" => c != 0, ">" => c > 0, "<" => c < 0, ">=" => c >= 0, _ => c <= 0 };

@@ -79,4 +79,33 @@ public class SyncModelServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.Contains(view.DbTable.Columns, c => c.Name == "SyncUID");
         Assert.False(view.IndexMissing);
     }
+
+    [Fact]
+    public async Task DownloadBatchSavesXmlRowsAndUploadQueryReadsChanges()
+    {
+        var adapter = Create("Data");
+        var config = new Config { Sql = server.Config("Data") };
+        var model = Model.LoadFromXml("<Model Name=\"M\"><Tables><Table Name=\"Country\" /><Table Name=\"Customer\" /></Tables></Model>");
+        var country = new DownloadController(config, null, new Progress(new List<string>()), null, null).LoadTablesFromModel(model, 7)[0];
+        Task<(int upd, int ins)> Save(string xml) => adapter.CreateCommand(country.GetDownloadCommand()).AddParameter("@xml", xml).ExecuteObjectAsync(r => (r.GetInt32(0), r.GetInt32(1)));
+        const string a = "6f9619ff-8b86-d011-b42d-00c04fc964f1", b = "6f9619ff-8b86-d011-b42d-00c04fc964f2";
+
+        Assert.Equal((0, 2), await Save($"<Root><Country Id=\"5\" Name=\"Česko\" SyncSID=\"1\" SyncUID=\"{a}\"/><Country Id=\"6\" Name=\"Slovensko\" SyncSID=\"1\" SyncUID=\"{b}\"/></Root>"));
+        var before = adapter.CreateCommand("select @@DBTS").ExecuteScalar<byte[]>();
+        Assert.Equal((1, 0), await Save($"<Root><Country Id=\"5\" Name=\"Czechia\" SyncSID=\"1\" SyncUID=\"{a}\"/></Root>"));
+        Assert.Equal("Czechia", adapter.CreateCommand("SELECT Name FROM Country WHERE Id = 5").ExecuteScalar<string>());
+        var error = await Assert.ThrowsAnyAsync<Exception>(() => Save($"<Root><Country Id=\"8\" Name=\"{new string('x', 60)}\" SyncSID=\"1\" SyncUID=\"{Guid.NewGuid()}\"/></Root>"));
+        Assert.Contains("truncated", error.Message);
+
+        var command = adapter.CreateCommand(country.GetUploadCommand()).AddParameter("@SiteId", 1).AddParameter("@LastTimeStamp", before).AddParameter("@CurrentTimeStamp", adapter.CreateCommand("select @@DBTS").ExecuteScalar<byte[]>());
+        using (command.OpenConnection())
+        using (var xml = command.Command.ExecuteXmlReader())
+        {
+            xml.Read();
+            var row = xml.ReadOuterXml();
+            Assert.StartsWith("<Country Id=\"5\" Name=\"Czechia\" SyncSID=\"1\"", row);
+            Assert.Contains(a, row);
+            Assert.True(xml.EOF);
+        }
+    }
 }
