@@ -1,0 +1,56 @@
+using Dalroria.Core.Sql.Client;
+using Microsoft.Extensions.DependencyInjection;
+using Sync.Client;
+using Sync.Client.Cfg;
+using Sync.Client.Controller;
+using Xunit;
+using File = System.IO.File;
+
+namespace Dalroria.Tests;
+
+/// <summary>
+/// The download job behind the licence check: the test does MainAppHandler's part (settings file,
+/// Startup's services), the program's controller does the rest against the stand-ins.
+/// </summary>
+[Collection("UI")]
+public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IClassFixture<SyncStandIns>
+{
+    private static void Wait(Task task)
+    {
+        var until = DateTime.Now.AddSeconds(60);
+        while (!task.IsCompleted && DateTime.Now < until) { Application.DoEvents(); Thread.Sleep(5); }
+        task.GetAwaiter().GetResult();
+    }
+
+    [Fact]
+    public void DownloadOfAllSubscriptionsSavesRowsAndThenOnlyChanges()
+    {
+        var name = $"dl{Guid.NewGuid():N}.config.xml";
+        var database = "Download" + Guid.NewGuid().ToString("N");
+        File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
+            "<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled><BufferSize>2</BufferSize></Downloader></Config>");
+        var box = new System.Windows.Forms.RichTextBox();
+        using var services = Startup.GetServiceProvider(box, name);
+        File.Delete(Path.Combine(Application.StartupPath, name));
+        var adapter = new DbAdapter(services.GetRequiredService<Config>().Sql);
+        adapter.CreateCommand("CREATE TABLE Country (Id int identity primary key, Name nvarchar(50))").ExecuteNonQuery();
+        adapter.CreateCommand("CREATE TABLE Product (Code nvarchar(10) primary key, Name nvarchar(50), Price decimal(10,2), Note nvarchar(50))").ExecuteNonQuery();
+        var controller = services.GetRequiredService<DownloadController>();
+
+        Wait(controller.RunDownload());
+
+        Assert.Contains("stahování tabulky Country 2, 0", box.Text);
+        Assert.Contains("stahování tabulky Product 3, 0", box.Text);
+        Assert.Contains("Stahování Pobočka Brno OK", box.Text);
+        Assert.Equal(new[] { "Česko", "Rakousko", "Slovensko" }, adapter.CreateCommand("SELECT Name FROM Country").ExecuteList(r => r.GetString(0)).OrderBy(n => n));
+        Assert.Equal(2, adapter.CreateCommand("SELECT COUNT(*) FROM SyncSources WHERE SourceId = 1").ExecuteScalar<int>());
+
+        box.Clear();
+        Wait(controller.RunDownload());
+        Assert.DoesNotContain("Country 2, 0", box.Text);
+        Assert.Contains("stahování tabulky Country ins 0, upd 0", box.Text);
+        var subscriptions = controller.GetSubscriptionsExt().AsTask();
+        Wait(subscriptions);
+        Assert.All(subscriptions.Result, s => Assert.NotNull(s.LastCompletedDownload));
+    }
+}
