@@ -53,4 +53,32 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         Wait(subscriptions);
         Assert.All(subscriptions.Result, s => Assert.NotNull(s.LastCompletedDownload));
     }
+
+    [Fact]
+    public void UploadSendsTheViewsChangedRows()
+    {
+        var name = $"ul{Guid.NewGuid():N}.config.xml";
+        var database = "Upload" + Guid.NewGuid().ToString("N");
+        File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
+            "<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled></Downloader></Config>");
+        var box = new System.Windows.Forms.RichTextBox();
+        using var services = Startup.GetServiceProvider(box, name);
+        File.Delete(Path.Combine(Application.StartupPath, name));
+        var adapter = new DbAdapter(services.GetRequiredService<Config>().Sql);
+        foreach (var sql in new[] { "CREATE SCHEMA sales", "CREATE TABLE sales.Orders (OrderId int primary key, SiteId smallint, Amount money)", "CREATE VIEW sales.vOrders AS SELECT * FROM sales.Orders",
+            "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (1, 7, 100)", "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (2, 7, 250)", "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (3, 8, 1)" })
+        {
+            adapter.CreateCommand(sql).ExecuteNonQuery();
+        }
+        var controller = services.GetRequiredService<UploadController>();
+
+        Wait(controller.RunUpload());
+
+        Assert.Contains("Aktualizace tabulky sales.Orders OK", box.Text);
+        Assert.Contains("Odesílání tabulky sales.Orders 2", box.Text);
+        Assert.Contains("Odesílání dokončeno OK", box.Text);
+        var publication = controller.GetPublication().AsTask();
+        Wait(publication);
+        Assert.Equal("", publication.Result.LastCompletedUpload.ErrorMessage);
+    }
 }
