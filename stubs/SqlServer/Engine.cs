@@ -62,7 +62,7 @@ public class Database
     public decimal? LastIdentity;
     public List<Table> Views = new();
     public List<StoredProcedure> Procedures = new();
-    public long RowVersion = 2000;
+    public long RowVersion = DateTime.UtcNow.Ticks / 1000;
     public int NextId = 1000;
 
     public byte[] NextRowVersion()
