@@ -22,8 +22,6 @@ public class SqlError(string message) : Exception(message);
 
 public class TdsConnection(Socket socket, Engine engine)
 {
-    private static readonly byte[] Collation = [0x09, 0x04, 0xD0, 0x00, 0x34];
-
     private readonly NetworkStream stream = new(socket, true);
     private string database = "master";
 
@@ -131,7 +129,7 @@ public class TdsConnection(Socket socket, Engine engine)
 
         var w = new TokenWriter();
         w.EnvChange(1, database, "master");
-        w.EnvChangeCollation(Collation);
+        w.EnvChangeCollation();
         w.EnvChange(4, "8000", "4096");
         w.LoginAck();
         w.Byte(0xAE); w.Byte(0xFF);

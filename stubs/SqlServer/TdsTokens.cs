@@ -113,10 +113,10 @@ public class TokenWriter
         Token(0xE3, body.ToArray());
     }
 
-    public void EnvChangeCollation(byte[] collation)
+    public void EnvChangeCollation()
     {
         var body = new TokenWriter();
-        body.Byte(7); body.Byte((byte)collation.Length); body.w.Write(collation); body.Byte(0);
+        body.Byte(7); body.Byte((byte)Collation.Length); body.w.Write(Collation); body.Byte(0);
         Token(0xE3, body.ToArray());
     }
 

@@ -22,17 +22,27 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         task.GetAwaiter().GetResult();
     }
 
+    /// <summary>
+    /// MainAppHandler's part: a settings file for a new database, Startup's services and the
+    /// database adapter, with the console box the progress is written to.
+    /// </summary>
+    private (ServiceProvider services, DbAdapter adapter, System.Windows.Forms.RichTextBox box) Start(string prefix, string downloader)
+    {
+        var name = $"{prefix}{Guid.NewGuid():N}.config.xml";
+        var database = prefix + Guid.NewGuid().ToString("N");
+        File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
+            $"<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled>{downloader}</Downloader></Config>");
+        var box = new System.Windows.Forms.RichTextBox();
+        var services = Startup.GetServiceProvider(box, name);
+        File.Delete(Path.Combine(Application.StartupPath, name));
+        return (services, new DbAdapter(services.GetRequiredService<Config>().Sql), box);
+    }
+
     [Fact]
     public void DownloadOfAllSubscriptionsSavesRowsAndThenOnlyChanges()
     {
-        var name = $"dl{Guid.NewGuid():N}.config.xml";
-        var database = "Download" + Guid.NewGuid().ToString("N");
-        File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
-            "<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled><BufferSize>2</BufferSize></Downloader></Config>");
-        var box = new System.Windows.Forms.RichTextBox();
-        using var services = Startup.GetServiceProvider(box, name);
-        File.Delete(Path.Combine(Application.StartupPath, name));
-        var adapter = new DbAdapter(services.GetRequiredService<Config>().Sql);
+        var (services, adapter, box) = Start("Download", "<BufferSize>2</BufferSize>");
+        using var _ = services;
         adapter.CreateCommand("CREATE TABLE Country (Id int identity primary key, Name nvarchar(50))").ExecuteNonQuery();
         adapter.CreateCommand("CREATE TABLE Product (Code nvarchar(10) primary key, Name nvarchar(50), Price decimal(10,2), Note nvarchar(50))").ExecuteNonQuery();
         var controller = services.GetRequiredService<DownloadController>();
@@ -57,14 +67,8 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
     [Fact]
     public void UploadSendsTheViewsChangedRows()
     {
-        var name = $"ul{Guid.NewGuid():N}.config.xml";
-        var database = "Upload" + Guid.NewGuid().ToString("N");
-        File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
-            "<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled></Downloader></Config>");
-        var box = new System.Windows.Forms.RichTextBox();
-        using var services = Startup.GetServiceProvider(box, name);
-        File.Delete(Path.Combine(Application.StartupPath, name));
-        var adapter = new DbAdapter(services.GetRequiredService<Config>().Sql);
+        var (services, adapter, box) = Start("Upload", "");
+        using var _ = services;
         foreach (var sql in new[] { "CREATE SCHEMA sales", "CREATE TABLE sales.Orders (OrderId int primary key, SiteId smallint, Amount money)", "CREATE VIEW sales.vOrders AS SELECT * FROM sales.Orders",
             "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (1, 7, 100)", "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (2, 7, 250)", "INSERT INTO sales.Orders (OrderId, SiteId, Amount) VALUES (3, 8, 1)" })
         {
