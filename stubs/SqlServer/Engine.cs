@@ -103,7 +103,8 @@ public partial class Engine
         {
             var db = databases[databaseName];
             var results = new List<Result>();
-            foreach (var statement in Regex.Split(sql, @"\r?\n\s*(?=SELECT SCOPE_IDENTITY\(\))", Options))
+            // Statements that end a line with ';' run one after another, as does a trailing SCOPE_IDENTITY().
+            foreach (var statement in Regex.Split(sql, @"\r?\n\s*(?=SELECT SCOPE_IDENTITY\(\))|(?<=;)[ \t]*\r?\n", Options).Where(s => s.Trim().Length > 0))
             {
                 results.Add(Statement(db, Normalize(statement), parameters));
             }

@@ -3,7 +3,7 @@
 // where ISyncService (SyncService.cs) answers over gRPC and gRPC-Web; the licence server's
 // /license/generate and /license/renew always refuse, so no licence is made.
 // TLS uses the certificate that stubs/start.sh makes and trusts (certs/cert.pem, certs/key.pem).
-// Usage: SyncServer [--port 5443] [--grpc-port 5444] [--certs certs] [--data Data/SyncData.xml]
+// Usage: SyncServer [--port 5443] [--grpc-port 5444] [--certs certs] [--data Data/SyncData.xml] [--uploads <temp>/sync-standin-uploads]
 using System.Security.Cryptography.X509Certificates;
 using Microsoft.AspNetCore.Server.Kestrel.Core;
 using ProtoBuf.Grpc.Server;
@@ -24,7 +24,7 @@ builder.WebHost.ConfigureKestrel(kestrel =>
 });
 builder.Services.AddCodeFirstGrpc();
 builder.Services.AddHttpContextAccessor();
-builder.Services.AddSingleton(new SyncData(Arg("--data", Path.Combine(AppContext.BaseDirectory, "Data", "SyncData.xml"))));
+builder.Services.AddSingleton(new SyncData(Arg("--data", Path.Combine(AppContext.BaseDirectory, "Data", "SyncData.xml")), Arg("--uploads", Path.Combine(Path.GetTempPath(), "sync-standin-uploads"))));
 var app = builder.Build();
 app.UseGrpcWeb(new GrpcWebOptions { DefaultEnabled = true });
 app.MapGrpcService<SyncService>();

@@ -1,7 +1,7 @@
 // The sync service stand-in: the code-first ISyncService over its own data (Data/SyncData.xml).
 // Downloads stream the rows of a table changed after the client's timestamp in buffers; uploads are
-// stored per session and table; the end of a session or its error updates the states that
-// GetSubscriptions and GetPublications return.
+// stored per session and table (also written to <uploads>/<session>/<table>.xml); the end of a
+// session or its error updates the states that GetSubscriptions and GetPublications return.
 using System.Xml.Linq;
 using Sync.Contracts;
 
@@ -15,6 +15,7 @@ public class SyncData
     public readonly Dictionary<Guid, Session> Sessions = new();
     public readonly Dictionary<string, byte[]> UploadStamps = new();
     public readonly List<string> Tokens = new();
+    public readonly string UploadFolder;
 
     public class Session
     {
@@ -23,15 +24,20 @@ public class SyncData
         public Dictionary<string, List<XElement>> Uploaded = new(StringComparer.OrdinalIgnoreCase);
     }
 
-    public SyncData(string file)
+    public SyncData(string file, string uploadFolder)
     {
         data = XElement.Load(file);
+        UploadFolder = uploadFolder;
         Site SiteOf(string id) => data.Elements("Site").Where(s => (string)s.Attribute("Id") == id).Select(s => new Site { Id = (int)s.Attribute("Id"), Name = (string)s.Attribute("Name") }).Single();
         foreach (var s in data.Elements("Subscription"))
-            Subscriptions.Add(new Subscription { Id = (int)s.Attribute("Id"), App = (string)s.Attribute("App"), Model = (string)s.Attribute("Model"), SourceSite = SiteOf((string)s.Attribute("Source")), TargetSite = SiteOf((string)s.Attribute("Target")) });
+            Subscriptions.Add(new Subscription { Id = (int)s.Attribute("Id"), App = (string)s.Attribute("App"), Model = (string)s.Attribute("Model"), SourceSite = SiteOf((string)s.Attribute("Source")), TargetSite = SiteOf((string)s.Attribute("Target")),
+                LastDataUpload = LoadedState, LastCompletedDataUpload = LoadedState });
         foreach (var p in data.Elements("Publication"))
             Publications.Add(new Publication { App = (string)p.Attribute("App"), SourceSite = SiteOf((string)p.Attribute("Source")) });
     }
+
+    // The source sites' rows in the data file count as uploaded when the stand-in starts.
+    private static readonly SessionState LoadedState = new() { OperationTime = DateTime.Now, ErrorMessage = "" };
 
     public string ModelXml(string name) => data.Elements("Model").Single(m => (string)m.Attribute("Name") == name).ToString();
 
@@ -128,6 +134,8 @@ public class SyncService(SyncData data, IHttpContextAccessor http) : ISyncServic
         {
             if (!session.Uploaded.TryGetValue(request.tableName, out var list)) session.Uploaded[request.tableName] = list = new();
             list.AddRange(rows);
+            Directory.CreateDirectory(Path.Combine(data.UploadFolder, request.sessionUID.ToString()));
+            new XElement("Root", list).Save(Path.Combine(data.UploadFolder, request.sessionUID.ToString(), request.tableName + ".xml"));
         }
         return ValueTask.CompletedTask;
     }
