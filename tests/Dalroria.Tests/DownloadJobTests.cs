@@ -41,15 +41,16 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
     }
 
     /// <summary>
-    /// MainAppHandler's part: a settings file for a new database, Startup's services and the
-    /// database adapter, with the console box the progress is written to (none in the silent pass).
+    /// MainAppHandler's part: a settings file for a new database (the service settings for both
+    /// download and upload), Startup's services and the database adapter, with the console box the
+    /// progress is written to (none in the silent pass).
     /// </summary>
-    private (ServiceProvider services, DbAdapter adapter) Start(string prefix, string downloader, System.Windows.Forms.RichTextBox box, params string[] sql)
+    private (ServiceProvider services, DbAdapter adapter) Start(string prefix, string service, System.Windows.Forms.RichTextBox box, params string[] sql)
     {
         var name = $"{prefix}{Guid.NewGuid():N}.config.xml";
         var database = prefix + Guid.NewGuid().ToString("N");
         File.WriteAllText(Path.Combine(Application.StartupPath, name), $"<Config><License><Provider>localhost</Provider><Token>test</Token></License><Sql><Server>127.0.0.1,{server.Port}</Server><Database>{database}</Database><Uid>sa</Uid></Sql>" +
-            $"<Uploader><Enabled>true</Enabled></Uploader><Downloader><Enabled>true</Enabled>{downloader}</Downloader></Config>");
+            $"<Uploader><Enabled>true</Enabled>{service}</Uploader><Downloader><Enabled>true</Enabled>{service}</Downloader></Config>");
         var services = Startup.GetServiceProvider(box, name);
         File.Delete(Path.Combine(Application.StartupPath, name));
         var adapter = new DbAdapter(services.GetRequiredService<Config>().Sql);
@@ -182,7 +183,7 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
     public void UploadViewSendsTheViewsChangedRowsToTheService()
     {
         using var form = new MainForm();
-        var (services, _) = Start("Upload", "", form.richTextBox, Orders);
+        var (services, _) = Start("Upload", "<BufferSize>1</BufferSize>", form.richTextBox, Orders);
         using var __ = services;
         var view = Register<UploadView>(services, form);
         var refresh = view.Menu.OfType<Dalroria.UI.Controls.MenuItems.Button>().Single().Command;
