@@ -103,6 +103,11 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         var subscriptions = controller.GetSubscriptionsExt().AsTask();
         Wait(subscriptions);
         Assert.All(subscriptions.Result, s => Assert.NotNull(s.LastCompletedDownload));
+
+        // From the start again: the rows already held are updated by their SyncUID.
+        adapter.CreateCommand("UPDATE SyncSources SET LastTimestamp = @Stamp").AddParameter("@Stamp", new byte[8]).ExecuteNonQuery();
+        Wait(controller.RunDownload());
+        Assert.Contains("stahování tabulky Product 0, 3", box.Text);
     }
 
     [Fact]
