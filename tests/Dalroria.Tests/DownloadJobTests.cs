@@ -86,6 +86,7 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         var controller = services.GetRequiredService<DownloadController>();
 
         Wait(controller.RunDownload());
+
         Assert.Contains("Run before script", box.Text);
         Assert.Contains("stahování tabulky Country 2, 0", box.Text);
         Assert.Contains("stahování tabulky Product 3, 0", box.Text);
