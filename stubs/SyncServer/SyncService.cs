@@ -134,8 +134,8 @@ public class SyncService(SyncData data, IHttpContextAccessor http) : ISyncServic
         {
             if (!session.Uploaded.TryGetValue(request.tableName, out var list)) session.Uploaded[request.tableName] = list = new();
             list.AddRange(rows);
-            Directory.CreateDirectory(Path.Combine(data.UploadFolder, request.sessionUID.ToString()));
-            new XElement("Root", list).Save(Path.Combine(data.UploadFolder, request.sessionUID.ToString(), request.tableName + ".xml"));
+            var folder = Directory.CreateDirectory(Path.Combine(data.UploadFolder, request.sessionUID.ToString()));
+            new XElement("Root", list).Save(Path.Combine(folder.FullName, request.tableName + ".xml"));
         }
         return ValueTask.CompletedTask;
     }
