@@ -119,6 +119,8 @@ public class ToolBar : Panel
                 }
             }
 
+            // Anchored to Top as well: under Mono an item anchored only left or right moves up as
+            // later siblings are added.
             if (control != null)
             {
                 control.Top = top;
@@ -129,7 +131,7 @@ public class ToolBar : Panel
                     // and a 24-wide button, the button sits at x = 4 and the next left item starts
                     // at 4 + 24 + 4 = 32.
                     left = left + control.Width + HighDpiHelper.DpiScale(Padding.Left, DeviceDpi);
-                    control.Anchor = AnchorStyles.Left;
+                    control.Anchor = AnchorStyles.Top | AnchorStyles.Left;
                 }
                 else
                 {
@@ -137,7 +139,7 @@ public class ToolBar : Panel
                     // ends up rightmost.
                     control.Left = right - control.Width;
                     right = right - control.Width - HighDpiHelper.DpiScale(Padding.Right, DeviceDpi);
-                    control.Anchor = AnchorStyles.Right;
+                    control.Anchor = AnchorStyles.Top | AnchorStyles.Right;
                 }
             }
         }

@@ -151,7 +151,7 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
     }
 
     [Fact]
-    public void StopEndsTheDownloadAfterTheCurrentBuffer()
+    public void StopCancelsTheStreamInFlightAndEndsTheRun()
     {
         var box = new System.Windows.Forms.RichTextBox();
         var (services, adapter) = Start("Stop", "<BufferSize>1</BufferSize>", box, Country, Product);
@@ -165,12 +165,15 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         };
 
         Wait(services.GetRequiredService<DownloadController>().RunDownload());
-        Assert.Contains("přerušeno uživatelem", box.Text);
-        Assert.DoesNotContain("Pobočka Brno", box.Text);
         Assert.Equal(1, adapter.CreateCommand("SELECT COUNT(*) FROM Country").ExecuteScalar<int>());
+        // The stream in flight ends with the cancelled call as Praha's error; Brno's session is started and ended at once.
+        var brno = box.Text.Substring(box.Text.IndexOf("Stahování Pobočka Brno", StringComparison.Ordinal));
+        Assert.Contains("přerušeno uživatelem", brno);
+        Assert.DoesNotContain("stahování tabulky", brno);
         var subscriptions = services.GetRequiredService<DownloadController>().GetSubscriptionsExt().AsTask();
         Wait(subscriptions);
-        Assert.Equal("Přerušeno uživatelem", subscriptions.Result.First().LastDownload.ErrorMessage);
+        Assert.Contains("Cancelled", subscriptions.Result.First().LastDownload.ErrorMessage);
+        Assert.Equal("Přerušeno uživatelem", subscriptions.Result.Last().LastDownload.ErrorMessage);
     }
 
     [Fact]
@@ -196,8 +199,11 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         refresh.Execute();
         Until(() => form.richTextBox.Text.Contains("poslední úspěšné odeslání"));
 
+        // The node's colour follows the publication reloaded after a good upload and after a refresh.
+        view.Node.ForeColor = Color.Red;
         view.UploadCommand.Execute();
-        Until(() => form.richTextBox.Text.Contains("Odesílání dokončeno OK"));
+        Until(() => view.Node.ForeColor == Color.Black);
+        Assert.Contains("Odesílání dokončeno OK", form.richTextBox.Text);
         Assert.Contains("Aktualizace tabulky sales.Orders OK", form.richTextBox.Text);
         Assert.Contains("Odesílání tabulky sales.Orders 2", form.richTextBox.Text);
         var held = new DirectoryInfo(Path.Combine(Path.GetTempPath(), "sync-standin-uploads")).GetDirectories().OrderBy(d => d.LastWriteTime).Last();
@@ -205,9 +211,11 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         Assert.Equal(new[] { "1", "2" }, rows.Select(r => (string)r.Attribute("OrderId")));
         Assert.All(rows, r => Assert.Equal("7", (string)r.Attribute("SyncSID")));
 
+        view.Node.ForeColor = Color.Red;
         refresh.Execute();
         Until(() => form.richTextBox.Text.Contains("poslední úspěšné odeslání"));
         Assert.DoesNotContain("No yet", form.richTextBox.Text);
+        Assert.Equal(Color.Black, view.Node.ForeColor);
     }
 
     [Fact]

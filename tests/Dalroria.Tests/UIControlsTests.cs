@@ -52,11 +52,30 @@ public class UIControlsTests
         Assert.Equal(label.Padding.Top, label.Padding.Bottom);
         Assert.IsType<Separator>(controls[3]);
         Assert.Equal(label.Left - pad, controls[3].Right);
+        Assert.All(controls, c => Assert.Equal(pad, c.Top));
         var toolTip = (ToolTip)typeof(ToolBar).GetField("toolTip", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(toolBar);
         Assert.Equal("Pevné", toolTip.GetToolTip(fixedButton));
 
         fixedButton.PerformClick();
         Assert.Equal(1, clicked);
+    }
+
+    [Fact]
+    public void ToolBarDropDownRunsItsCommandOnlyWhenTheUserPicks()
+    {
+        using var form = new Form();
+        var toolBar = CreateToolBar(form);
+        form.Show();
+        var picked = new List<object>();
+        var item = new Items.DropDown { Items = ["Dark", "Blue"], Command = new Command(picked.Add) };
+        toolBar.Show(item);
+        toolBar.Show(item);
+        var dropDown = Assert.IsType<DropDown>(toolBar.Controls[0]);
+        dropDown.SelectedIndex = 1;
+        Assert.Empty(picked);
+
+        typeof(ComboBox).GetMethod("OnSelectionChangeCommitted", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(dropDown, [EventArgs.Empty]);
+        Assert.Equal(new object[] { "Blue" }, picked);
     }
 
     [Fact]
@@ -114,6 +133,9 @@ public class UIControlsTests
             Assert.NotEqual(Color.Empty, gallery.Theme.ToolBarStyle.BackColor);
             Assert.NotEqual(Color.Empty, gallery.Theme.GetButtonStyle(ButtonType.Standard).BackColor);
             Assert.Same(gallery.Theme.ButtonStyles[ButtonType.Standard], gallery.Theme.GetButtonStyle(ButtonType.Link));
+            // Sync.Client's download and upload buttons have styles of their own.
+            Assert.NotSame(gallery.Theme.GetButtonStyle(ButtonType.Success), gallery.Theme.GetButtonStyle(ButtonType.Warning));
+            Assert.NotSame(gallery.Theme.ButtonStyles[ButtonType.Standard], gallery.Theme.GetButtonStyle(ButtonType.Success));
         }
 
         gallery.Name = ThemeName.Green;

@@ -1,5 +1,6 @@
 /*
- * A combo box that runs its Command with the selected item whenever the selection changes.
+ * A combo box that runs its Command with the selected item when the user picks an item, not when
+ * binding its DataSource selects one.
  */
 using Dalroria.Core.Base.Types;
 
@@ -9,9 +10,9 @@ public class DropDown : ComboBox
 {
     public ICommand Command { get; set; }
 
-    protected override void OnSelectedIndexChanged(EventArgs e)
+    protected override void OnSelectionChangeCommitted(EventArgs e)
     {
-        base.OnSelectedIndexChanged(e);
+        base.OnSelectionChangeCommitted(e);
         Command?.Execute(SelectedItem);
     }
 }

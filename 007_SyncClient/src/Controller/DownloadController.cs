@@ -157,7 +157,7 @@ public class DownloadController : ControllerBase {
                            tableName = table.DbTable.FullName,
                            timeStamp = timestamp,
                            bufferSize = Config.Downloader.BufferSize ?? 100
-                       })) {
+                       }).WithCancellation(taskManager.CancellationToken)) {
             if (taskManager.CancellationToken.IsCancellationRequested) {
                 break;
             }

@@ -30,7 +30,7 @@ public class UploadView : EmptyView
 
     public ICommand UploadCommand { get; }
 
-    private async void LoadSubTree()
+    private async Task LoadSubTree()
     {
         publication = await controller.GetPublication();
         if (publication != null)
@@ -55,12 +55,12 @@ public class UploadView : EmptyView
         Manager!.ActivateView(this);
         consoleWriter.Clear();
         await controller.RunUpload(publication);
-        publication = await controller.GetPublication();
+        await LoadSubTree();
     }
 
     private async void RunRefresh(object? par = null)
     {
-        publication = await controller.GetPublication();
+        await LoadSubTree();
         Activate(this);
     }
 
