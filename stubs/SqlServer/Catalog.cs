@@ -75,13 +75,13 @@ public partial class Engine
                 }
                 if ((c = Regex.Match(definition, $@"FOREIGN KEY ?\(.*?\) ?REFERENCES {Name}", options)).Success)
                 {
-                    table.References.Add(Get(db, c.Groups[1].Value, c.Groups[2].Value).Name);
+                    table.References.Add(Get(db, c.Groups[1].Value, c.Groups[2].Value).Id);
                     continue;
                 }
                 var column = ParseColumn(definition);
                 table.Columns.Add(column);
                 if (Regex.IsMatch(definition, @"\bPRIMARY KEY\b", options)) { table.PrimaryKey.Add(column.Name); table.Indexes.Add("PK_" + table.Name); }
-                if ((c = Regex.Match(definition, $@"\bREFERENCES {Name}", options)).Success) table.References.Add(Get(db, c.Groups[1].Value, c.Groups[2].Value).Name);
+                if ((c = Regex.Match(definition, $@"\bREFERENCES {Name}", options)).Success) table.References.Add(Get(db, c.Groups[1].Value, c.Groups[2].Value).Id);
             }
             db.Tables.Add(table);
             return new Result();
@@ -153,7 +153,7 @@ public partial class Engine
             var result = new Result();
             result.Columns.AddRange([new Column("parent_object_id", "int"), new Column("referenced_object_id", "int")]);
             foreach (var t in db.Tables)
-                foreach (var r in t.References) result.Rows.Add([t.Id, Get(db, null, r).Id]);
+                foreach (var r in t.References) result.Rows.Add([t.Id, r]);
             return result;
         }
 

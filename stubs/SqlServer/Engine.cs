@@ -40,7 +40,7 @@ public class Table
     public List<object[]> Rows = new();
     public int NextIdentity = 1;
     public List<string> PrimaryKey = new();
-    public List<string> References = new();
+    public List<int> References = new();
     public List<string> Indexes = new();
     public Table ViewOf;
     public string SelectList;

@@ -41,9 +41,13 @@ public class SyncModelServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
     [Fact]
     public void LoadDatabaseReadsTablesReferencesLevelsAndColumns()
     {
-        var database = DbLoader.LoadDatabase(Create("Load"));
+        var adapter = Create("Load");
+        adapter.CreateCommand("CREATE TABLE sales.Site (Id int primary key)").ExecuteNonQuery();
+        adapter.CreateCommand("CREATE TABLE sales.Visit (SiteId int, CONSTRAINT FK_Visit FOREIGN KEY (SiteId) REFERENCES sales.Site(Id))").ExecuteNonQuery();
+        var database = DbLoader.LoadDatabase(adapter);
 
-        Assert.Equal(3, database.Tables.Count);
+        Assert.Equal(5, database.Tables.Count);
+        Assert.Equal(2, database.FindTable("sales", "Visit").Level);
         var customer = database.FindTable("dbo", "Customer");
         Assert.Equal(1, database.FindTable("dbo", "Country").Level);
         Assert.Equal(2, customer.Level);
