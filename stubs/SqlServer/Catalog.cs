@@ -18,7 +18,7 @@ public partial class Engine
         {
             var c = table.Columns[i];
             if (c.Identity) db.LastIdentity = (int)(row[i] = table.NextIdentity++);
-            else if (c.Default != null) row[i] = Default(c.Default);
+            else if (c.Default != null) row[i] = Coerce(c, Default(c.Default));
         }
         Stamp(db, table, [row]);
         return row;

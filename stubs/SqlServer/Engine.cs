@@ -218,7 +218,7 @@ public partial class Engine
             var result = new Result();
             if (m.Groups[1].Value.Equals("COUNT(*)", StringComparison.OrdinalIgnoreCase)) return Scalar("", "int", rows.Count);
             var ordinals = m.Groups[1].Value == "*" ? Enumerable.Range(0, table.Columns.Count).ToList() : m.Groups[1].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
-            foreach (var o in ordinals) result.Columns.Add(new Column(table.Columns[o].Name, table.Columns[o].Type));
+            foreach (var o in ordinals) result.Columns.Add(new Column(table.Columns[o].Name, table.Columns[o].Type, table.Columns[o].Precision, table.Columns[o].Scale));
             foreach (var row in rows) result.Rows.Add(ordinals.Select(o => row[o]).ToArray());
             return result;
         }
@@ -231,7 +231,7 @@ public partial class Engine
             {
                 var pair = assignment.Split('=', 2);
                 var o = table.Ordinal(pair[0].Trim());
-                var value = Value(pair[1].Trim(), p);
+                var value = Coerce(table.Columns[o], Value(pair[1].Trim(), p));
                 foreach (var row in rows) row[o] = value;
             }
             Stamp(db, table, rows);
@@ -318,6 +318,8 @@ public partial class Engine
         if (left == null || right == null) return false;
         int c = left is byte[] lb && right is byte[] rb
             ? string.CompareOrdinal(Convert.ToHexString(lb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'), Convert.ToHexString(rb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'))
+            : left is DateTime || right is DateTime
+            ? Convert.ToDateTime(left, CultureInfo.InvariantCulture).CompareTo(Convert.ToDateTime(right, CultureInfo.InvariantCulture))
             : left is string || right is string
             ? string.Compare(Convert.ToString(left, CultureInfo.InvariantCulture), Convert.ToString(right, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
             : Convert.ToDecimal(left).CompareTo(Convert.ToDecimal(right));

@@ -156,10 +156,20 @@ public partial class Engine
     }
 
     /// <summary>
-    /// A number stored in a binary column becomes its big-endian bytes, as CAST(0 AS binary(8)) does.
+    /// A number stored in a binary column becomes its big-endian bytes, as CAST(0 AS binary(8)) does;
+    /// decimal, money and date columns keep decimal and DateTime values.
     /// </summary>
     internal static object Coerce(TableColumn column, object value)
     {
+        try
+        {
+            if (value != null && column.Type is "decimal" or "numeric" or "money") return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
+            if (value != null && column.Type is "date" or "datetime") return column.Type == "date" ? Convert.ToDateTime(value, CultureInfo.InvariantCulture).Date : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+        }
+        catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
+        {
+            throw new SqlError($"Error converting data type of '{value}' to {column.Type}.");
+        }
         if (column.Type is "binary" or "varbinary" && value is int or long)
         {
             var bytes = BitConverter.GetBytes(Convert.ToInt64(value));

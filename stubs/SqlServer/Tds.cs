@@ -5,10 +5,12 @@ using System.Text;
 
 namespace SqlServerStandIn;
 
-public class Column(string name, string type)
+public class Column(string name, string type, int precision = 0, int scale = 0)
 {
     public string Name { get; } = name;
     public string Type { get; } = type;
+    public int Precision { get; } = precision;
+    public int Scale { get; } = scale;
 }
 
 public class Result

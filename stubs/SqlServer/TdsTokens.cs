@@ -29,7 +29,7 @@ public class TdsReader(byte[] data, int position)
         var type = Byte();
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6F: case 0x24:
+            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F: case 0x24:
             {
                 Byte();
                 var len = Byte();
@@ -40,6 +40,7 @@ public class TdsReader(byte[] data, int position)
                     0x26 => len switch { 1 => (object)(int)b[0], 2 => (int)BitConverter.ToInt16(b), 4 => BitConverter.ToInt32(b), _ => BitConverter.ToInt64(b) },
                     0x68 => b[0] != 0,
                     0x6D => len == 4 ? BitConverter.ToSingle(b) : BitConverter.ToDouble(b),
+                    0x6E => (len == 4 ? BitConverter.ToInt32(b) : ((long)BitConverter.ToInt32(b) << 32) | BitConverter.ToUInt32(b, 4)) / 10000m,
                     0x6F => new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b)).AddMilliseconds(BitConverter.ToUInt32(b, 4) * 10 / 3.0),
                     _ => new Guid(b)
                 };
@@ -77,9 +78,9 @@ public class TdsReader(byte[] data, int position)
                 var b = Plp();
                 return b == null ? null : Encoding.Unicode.GetString(b);
             }
-            case 0x2A:
+            case 0x2A: case 0x28:
             {
-                var scale = Byte();
+                var scale = type == 0x2A ? Byte() : 7;
                 var len = Byte();
                 if (len == 0) return null;
                 var b = Bytes(len);
@@ -176,6 +177,9 @@ public class TokenWriter
                 case "bit": Byte(0x68); Byte(1); break;
                 case "float": Byte(0x6D); Byte(8); break;
                 case "datetime": Byte(0x6F); Byte(8); break;
+                case "decimal": Byte(c.Type == "numeric" ? (byte)0x6C : (byte)0x6A); Byte(17); Byte((byte)c.Precision); Byte((byte)c.Scale); break;
+                case "money": Byte(0x6E); Byte(8); break;
+                case "date": Byte(0x28); break;
                 case "uniqueidentifier": Byte(0x24); Byte(16); break;
                 case "binary": Byte(0xA5); UInt16(8000); break;
                 case "max": Byte(0xE7); UInt16(0xFFFF); w.Write(Collation); break;
@@ -187,7 +191,8 @@ public class TokenWriter
 
     private static string Kind(string type) => type switch
     {
-        "int" or "bigint" or "smallint" or "tinyint" or "bit" or "float" or "datetime" or "uniqueidentifier" => type,
+        "int" or "bigint" or "smallint" or "tinyint" or "bit" or "float" or "datetime" or "uniqueidentifier" or "decimal" or "money" or "date" => type,
+        "numeric" => "decimal",
         "real" => "float",
         "binary" or "varbinary" or "timestamp" or "rowversion" => "binary",
         "nvarchar(max)" or "xml" => "max",
@@ -211,9 +216,25 @@ public class TokenWriter
                 case "uniqueidentifier": Fixed(v == null ? null : ((Guid)v).ToByteArray()); break;
                 case "datetime":
                     if (v == null) { Fixed(null); break; }
-                    var d = (DateTime)v;
+                    var d = Convert.ToDateTime(v, System.Globalization.CultureInfo.InvariantCulture);
                     var days = (int)(d.Date - new DateTime(1900, 1, 1)).TotalDays;
                     Fixed([.. BitConverter.GetBytes(days), .. BitConverter.GetBytes((uint)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3))]);
+                    break;
+                case "date":
+                    Fixed(v == null ? null : BitConverter.GetBytes((int)(Convert.ToDateTime(v, System.Globalization.CultureInfo.InvariantCulture).Date - DateTime.MinValue).TotalDays)[..3]);
+                    break;
+                case "money":
+                    if (v == null) { Fixed(null); break; }
+                    var money = (long)Math.Round(Convert.ToDecimal(v, System.Globalization.CultureInfo.InvariantCulture) * 10000);
+                    Fixed([.. BitConverter.GetBytes((int)(money >> 32)), .. BitConverter.GetBytes((uint)money)]);
+                    break;
+                case "decimal":
+                    if (v == null) { Fixed(null); break; }
+                    var number = Convert.ToDecimal(v, System.Globalization.CultureInfo.InvariantCulture);
+                    var scaled = Math.Round(Math.Abs(number), columns[i].Scale);
+                    for (var k = 0; k < columns[i].Scale; k++) scaled *= 10;
+                    var digits = new System.Numerics.BigInteger(scaled).ToByteArray(true);
+                    Byte(17); Byte((byte)(number < 0 ? 0 : 1)); w.Write(digits); w.Write(new byte[16 - digits.Length]);
                     break;
                 case "binary":
                     if (v == null) { UInt16(0xFFFF); break; }

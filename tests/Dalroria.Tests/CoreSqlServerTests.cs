@@ -64,6 +64,11 @@ public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.Throws<Exception>(() => adapter.CreateCommand("SELECT * FROM Item").ExecuteObject<Item>());
         Assert.Equal(new[] { "a", "b", "c" }, adapter.CreateCommand("SELECT * FROM Item ORDER BY Id").ExecuteList<Item>().Select(i => i.Name));
         Assert.Equal(new[] { 30 }, (await adapter.CreateCommand("SELECT Amount FROM Item WHERE Amount > 10").ExecuteListAsync(r => r.GetInt32(0))));
+
+        adapter.CreateCommand("CREATE TABLE Sale (Price decimal(10,2), Day date)").ExecuteNonQuery();
+        adapter.CreateCommand("INSERT INTO Sale (Price, Day) VALUES (@Price, '2024-02-29')").AddParameter("@Price", 12.5m).ExecuteNonQuery();
+        Assert.Equal(12.5m, adapter.CreateCommand("SELECT Price FROM Sale WHERE Day = @Day").AddParameter("@Day", new DateTime(2024, 2, 29)).ExecuteScalar<decimal>());
+        Assert.Equal((12.5m, new DateTime(2024, 2, 29)), adapter.CreateCommand("SELECT Price, Day FROM Sale").ExecuteObject(r => (r.GetDecimal(0), r.GetDateTime(1))));
         var error = Assert.ThrowsAny<Exception>(() => adapter.CreateCommand("MERGE Item").ExecuteNonQuery());
         Assert.Contains("does not support", error.Message);
     }
