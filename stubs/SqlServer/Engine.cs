@@ -45,6 +45,17 @@ public class Table
     public Table ViewOf;
     public string SelectList;
 
+    public Table Copy()
+    {
+        var copy = (Table)MemberwiseClone();
+        copy.Columns = [.. Columns];
+        copy.Rows = Rows.Select(r => (object[])r.Clone()).ToList();
+        copy.PrimaryKey = [.. PrimaryKey];
+        copy.References = [.. References];
+        copy.Indexes = [.. Indexes];
+        return copy;
+    }
+
     public int Ordinal(string column)
     {
         var i = Columns.FindIndex(c => c.Name.Equals(column.Trim('[', ']'), StringComparison.OrdinalIgnoreCase));
@@ -64,6 +75,22 @@ public class Database
     public List<StoredProcedure> Procedures = new();
     public long RowVersion = DateTime.UtcNow.Ticks / 1000;
     public int NextId = 1000;
+
+    /// <summary>
+    /// The database as it is now, for a transaction to go back to.
+    /// </summary>
+    public Database Copy()
+    {
+        var copy = (Database)MemberwiseClone();
+        copy.Tables = Tables.Select(t => t.Copy()).ToList();
+        copy.Views = Views.Select(v => v.Copy()).ToList();
+        foreach (var view in copy.Views) view.ViewOf = copy.Tables.First(t => t.Id == view.ViewOf.Id);
+        copy.Properties = new(Properties, StringComparer.OrdinalIgnoreCase);
+        copy.SchemaProperties = new(SchemaProperties);
+        copy.Schemas = new(Schemas, StringComparer.OrdinalIgnoreCase);
+        copy.Procedures = [.. Procedures];
+        return copy;
+    }
 
     public byte[] NextRowVersion()
     {
@@ -92,6 +119,23 @@ public partial class Engine
         lock (databases)
         {
             if (!databases.ContainsKey(name)) databases[name] = new Database { Name = name };
+        }
+    }
+
+    public Database Snapshot(string name)
+    {
+        lock (databases) return databases[name].Copy();
+    }
+
+    /// <summary>
+    /// A rolled back transaction puts the database back as it was at its start; rowversion stamps go on rising.
+    /// </summary>
+    public void Restore(Database snapshot)
+    {
+        lock (databases)
+        {
+            snapshot.RowVersion = databases[snapshot.Name].RowVersion;
+            databases[snapshot.Name] = snapshot;
         }
     }
 

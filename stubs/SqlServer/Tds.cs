@@ -1,5 +1,5 @@
 // The TDS 7.4 side of the SQL Server stand-in: packets, pre-login, login, SQL batches, RPC calls
-// (sp_executesql and named procedures with their parameters) and the tokens of result sets.
+// (sp_executesql and named procedures with their parameters), transactions and the tokens of result sets.
 using System.Net.Sockets;
 using System.Text;
 
@@ -25,7 +25,10 @@ public class SqlError(string message) : Exception(message);
 public class TdsConnection(Socket socket, Engine engine)
 {
     private readonly NetworkStream stream = new(socket, true);
+    private static long lastTransaction;
     private string database = "master";
+    private byte[] transaction = [];
+    private Database snapshot;
 
     public void Run()
     {
@@ -52,6 +55,7 @@ public class TdsConnection(Socket socket, Engine engine)
         }
         finally
         {
+            if (snapshot != null) engine.Restore(snapshot);
             stream.Dispose();
         }
     }
@@ -144,12 +148,22 @@ public class TdsConnection(Socket socket, Engine engine)
         var p = BitConverter.ToInt32(data, 0);
         var request = BitConverter.ToUInt16(data, p);
         var w = new TokenWriter();
-        var descriptor = BitConverter.GetBytes(1L);
         switch (request)
         {
-            case 5: w.EnvChangeBytes(8, descriptor, []); break;
-            case 7: w.EnvChangeBytes(9, [], descriptor); break;
-            case 8: w.EnvChangeBytes(10, [], descriptor); break;
+            case 5:
+                snapshot = engine.Snapshot(database);
+                transaction = BitConverter.GetBytes(Interlocked.Increment(ref lastTransaction));
+                w.EnvChangeBytes(8, transaction, []);
+                break;
+            case 7:
+                snapshot = null;
+                w.EnvChangeBytes(9, [], transaction);
+                break;
+            case 8:
+                if (snapshot != null) engine.Restore(snapshot);
+                snapshot = null;
+                w.EnvChangeBytes(10, [], transaction);
+                break;
         }
         w.Done(0, 0, null);
         return w.ToArray();

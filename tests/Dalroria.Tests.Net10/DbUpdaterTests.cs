@@ -49,9 +49,10 @@ public class DbUpdaterTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.Equal(new[] { "Update started\n", "version 1.0.0\n", "1.1.0 Tables.sql\t", " 12", "1.2.0 More.sql\t", " 1", "Update completed\n", "version 1.2.0\n" }, console.Lines);
 
         console.Lines.Clear();
-        await updater.Run(scripts.Append(new DbScript("1.3.0 Broken.sql", "MERGE A")).Append(new DbScript("1.4.0 Next.sql", "CREATE TABLE Next (A int)")));
+        var tables = adapter.CreateCommand("SELECT COUNT(*) FROM sys.Tables").ExecuteScalar<int>();
+        await updater.Run(scripts.Append(new DbScript("1.3.0 Broken.sql", "CREATE TABLE Partial (A int)\nGO\nMERGE A")).Append(new DbScript("1.4.0 Next.sql", "CREATE TABLE Next (A int)")));
         Assert.Equal(new Version(1, 2, 0), adapter.GetVersion());
-        Assert.Contains(console.Lines, l => l.Contains("does not support"));
+        Assert.Equal(tables, adapter.CreateCommand("SELECT COUNT(*) FROM sys.Tables").ExecuteScalar<int>());
         Assert.DoesNotContain(console.Lines, l => l.Contains("Update completed"));
 
         console.Lines.Clear();
