@@ -40,10 +40,21 @@ public class Table
     public List<object[]> Rows = new();
     public int NextIdentity = 1;
     public List<string> PrimaryKey = new();
-    public List<string> References = new();
+    public List<int> References = new();
     public List<string> Indexes = new();
     public Table ViewOf;
     public string SelectList;
+
+    public Table Copy()
+    {
+        var copy = (Table)MemberwiseClone();
+        copy.Columns = [.. Columns];
+        copy.Rows = Rows.Select(r => (object[])r.Clone()).ToList();
+        copy.PrimaryKey = [.. PrimaryKey];
+        copy.References = [.. References];
+        copy.Indexes = [.. Indexes];
+        return copy;
+    }
 
     public int Ordinal(string column)
     {
@@ -64,6 +75,22 @@ public class Database
     public List<StoredProcedure> Procedures = new();
     public long RowVersion = DateTime.UtcNow.Ticks / 1000;
     public int NextId = 1000;
+
+    /// <summary>
+    /// The database as it is now, for a transaction to go back to.
+    /// </summary>
+    public Database Copy()
+    {
+        var copy = (Database)MemberwiseClone();
+        copy.Tables = Tables.Select(t => t.Copy()).ToList();
+        copy.Views = Views.Select(v => v.Copy()).ToList();
+        foreach (var view in copy.Views) view.ViewOf = copy.Tables.First(t => t.Id == view.ViewOf.Id);
+        copy.Properties = new(Properties, StringComparer.OrdinalIgnoreCase);
+        copy.SchemaProperties = new(SchemaProperties);
+        copy.Schemas = new(Schemas, StringComparer.OrdinalIgnoreCase);
+        copy.Procedures = [.. Procedures];
+        return copy;
+    }
 
     public byte[] NextRowVersion()
     {
@@ -92,6 +119,23 @@ public partial class Engine
         lock (databases)
         {
             if (!databases.ContainsKey(name)) databases[name] = new Database { Name = name };
+        }
+    }
+
+    public Database Snapshot(string name)
+    {
+        lock (databases) return databases[name].Copy();
+    }
+
+    /// <summary>
+    /// A rolled back transaction puts the database back as it was at its start; rowversion stamps go on rising.
+    /// </summary>
+    public void Restore(Database snapshot)
+    {
+        lock (databases)
+        {
+            snapshot.RowVersion = databases[snapshot.Name].RowVersion;
+            databases[snapshot.Name] = snapshot;
         }
     }
 
@@ -218,7 +262,7 @@ public partial class Engine
             var result = new Result();
             if (m.Groups[1].Value.Equals("COUNT(*)", StringComparison.OrdinalIgnoreCase)) return Scalar("", "int", rows.Count);
             var ordinals = m.Groups[1].Value == "*" ? Enumerable.Range(0, table.Columns.Count).ToList() : m.Groups[1].Value.Split(',').Select(c => table.Ordinal(c.Trim())).ToList();
-            foreach (var o in ordinals) result.Columns.Add(new Column(table.Columns[o].Name, table.Columns[o].Type));
+            foreach (var o in ordinals) result.Columns.Add(new Column(table.Columns[o].Name, table.Columns[o].Type, table.Columns[o].Precision, table.Columns[o].Scale));
             foreach (var row in rows) result.Rows.Add(ordinals.Select(o => row[o]).ToArray());
             return result;
         }
@@ -231,7 +275,7 @@ public partial class Engine
             {
                 var pair = assignment.Split('=', 2);
                 var o = table.Ordinal(pair[0].Trim());
-                var value = Value(pair[1].Trim(), p);
+                var value = Coerce(table.Columns[o], Value(pair[1].Trim(), p));
                 foreach (var row in rows) row[o] = value;
             }
             Stamp(db, table, rows);
@@ -318,6 +362,8 @@ public partial class Engine
         if (left == null || right == null) return false;
         int c = left is byte[] lb && right is byte[] rb
             ? string.CompareOrdinal(Convert.ToHexString(lb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'), Convert.ToHexString(rb).PadLeft(Math.Max(lb.Length, rb.Length) * 2, '0'))
+            : left is DateTime || right is DateTime
+            ? Convert.ToDateTime(left, CultureInfo.InvariantCulture).CompareTo(Convert.ToDateTime(right, CultureInfo.InvariantCulture))
             : left is string || right is string
             ? string.Compare(Convert.ToString(left, CultureInfo.InvariantCulture), Convert.ToString(right, CultureInfo.InvariantCulture), StringComparison.OrdinalIgnoreCase)
             : Convert.ToDecimal(left).CompareTo(Convert.ToDecimal(right));
