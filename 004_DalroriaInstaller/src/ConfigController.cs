@@ -32,8 +32,8 @@ public class ConfigController
         var file = Path.Combine(BaseDirectory, fileName);
         if (!File.Exists(file)) return null;
 
-        ConfigFile = Path.Combine(BaseDirectory, CONFIG_FILE_NEW);
-        using Stream stream = File.OpenRead(file);
+        ConfigFile = file;
+        using Stream stream = File.OpenRead(ConfigFile);
         using TextReader reader = new StreamReader(stream);
         return Serializer.Deserialize<Config>(reader);
     }

@@ -91,6 +91,8 @@ namespace Dalroria.Installer
             // txtPath
             // 
             txtPath.ContextMenuStrip = contextMenuStrip1;
+            // Mono gives a TextBox a menu of its own (Undo, Cut, Copy...), which opens instead of the strip.
+            txtPath.ContextMenu = null;
             txtPath.Dock = DockStyle.Fill;
             txtPath.Name = "txtPath";
             txtPath.ReadOnly = true;

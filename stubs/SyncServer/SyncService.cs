@@ -14,7 +14,6 @@ public class SyncData
     public readonly List<Publication> Publications = new();
     public readonly Dictionary<Guid, Session> Sessions = new();
     public readonly Dictionary<string, byte[]> UploadStamps = new();
-    public readonly List<string> Tokens = new();
     public readonly string UploadFolder;
 
     public class Session
@@ -53,10 +52,12 @@ public class SyncService(SyncData data, IHttpContextAccessor http) : ISyncServic
 
     private static long Stamp(byte[] value) => value == null || value.Length == 0 ? 0 : BitConverter.ToInt64(value.Reverse().ToArray());
 
+    // A call without a bearer token, or with an empty one, is refused.
     private void Authorize()
     {
         var header = http.HttpContext?.Request.Headers.Authorization.ToString() ?? "";
-        lock (data) data.Tokens.Add(header.StartsWith("Bearer ") ? header[7..] : "");
+        if (!header.StartsWith("Bearer ") || string.IsNullOrWhiteSpace(header[7..]))
+            throw new Grpc.Core.RpcException(new Grpc.Core.Status(Grpc.Core.StatusCode.Unauthenticated, "Chybí přístupový token."));
     }
 
     private SyncData.Session SessionOf(Guid uid)

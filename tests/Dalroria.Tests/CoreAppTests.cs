@@ -52,6 +52,8 @@ public class CoreAppTests : IDisposable
         Write(src, "keep.xml", "source", now);
         Write(dst, "local.xml", "local", now);
         Write(src, "local.xml", "source", old);
+        Write(dst, "edited.xml", "user", old);
+        Write(src, "edited.xml", "source", now);
         Write(src, "x86/a.txt", "x86", now);
 
         var updater = Create(new FileSystemFileSource(src), dst);
@@ -60,18 +62,21 @@ public class CoreAppTests : IDisposable
         await updater.Update();
 
         Assert.Contains("same.txt=Local", log);
-        Assert.Contains("changed.txt=Update", log);
-        Assert.Contains("sub/added.txt=Download", log);
-        Assert.Contains("keep.xml=Kept", log);
+        Assert.Contains("changed.txt=Download", log);
+        Assert.Contains("sub/added.txt=Update", log);
+        // A file under a Keep mask is installed when missing and left alone when present.
+        Assert.Contains("keep.xml=Update", log);
         Assert.Contains("local.xml=Kept", log);
+        Assert.Contains("edited.xml=Kept", log);
         Assert.Equal("new", File.ReadAllText(Path.Combine(dst, "changed.txt")));
         Assert.Equal("added", File.ReadAllText(Path.Combine(dst, "sub", "added.txt")));
         Assert.Equal(now, File.GetLastWriteTime(Path.Combine(dst, "sub", "added.txt")));
         Assert.Equal("local", File.ReadAllText(Path.Combine(dst, "local.xml")));
+        Assert.Equal("user", File.ReadAllText(Path.Combine(dst, "edited.xml")));
         Assert.False(File.Exists(Path.Combine(dst, "skip.log")));
-        Assert.False(File.Exists(Path.Combine(dst, "keep.xml")));
+        Assert.Equal("source", File.ReadAllText(Path.Combine(dst, "keep.xml")));
         Assert.False(Directory.Exists(Path.Combine(dst, "x86")));
-        Assert.Contains("Aktualizováno 2/7 souborů.", log);
+        Assert.Contains("Aktualizováno 3/8 souborů.", log);
     }
 
     [Fact]
@@ -91,7 +96,7 @@ public class CoreAppTests : IDisposable
 
         await Create(new ZipFileSource(zip.ToArray()), dst).Update();
 
-        Assert.Contains("App.exe=Update", log);
+        Assert.Contains("App.exe=Download", log);
         Assert.Equal("v2", File.ReadAllText(Path.Combine(dst, "App.exe")));
         Assert.Equal("v1", File.ReadAllText(Path.Combine(dst, "App.exe.old")));
         Assert.True(File.Exists(Path.Combine(dst, "restart.tmp")));

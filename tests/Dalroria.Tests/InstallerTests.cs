@@ -111,6 +111,7 @@ public class InstallerTests : IDisposable
         File.WriteAllText(Path.Combine(source, "debug.log"), "log");
         File.WriteAllText(Path.Combine(source, "user.ini"), "source");
         File.WriteAllText(Path.Combine(source, "License.xml"), "<source/>");
+        File.SetLastWriteTime(Path.Combine(source, "License.xml"), DateTime.Now.AddDays(1));
         WriteConfig("Config.xml", source);
         WriteLicense(false);
         var (form, controller, config) = Start();
@@ -125,7 +126,7 @@ public class InstallerTests : IDisposable
 
         Assert.Equal("app", File.ReadAllText(Path.Combine(Target, "Bin", "App.dll")));
         Assert.False(File.Exists(Path.Combine(Target, "debug.log")));
-        Assert.False(File.Exists(Path.Combine(Target, "user.ini")));
+        Assert.Equal("source", File.ReadAllText(Path.Combine(Target, "user.ini")));
         Assert.Contains("<Id>5</Id>", File.ReadAllText(Path.Combine(Target, "License.xml")));
         Assert.Contains("Dalroria.AddIn.comhost.dll", File.ReadAllText(Path.Combine(dir, "Regsvr.bat")));
         Assert.Contains("Excel\\Addins\\Dalroria.Addin", File.ReadAllText(Path.Combine(dir, "Install.reg")));
@@ -137,11 +138,12 @@ public class InstallerTests : IDisposable
     {
         WriteConfig("Config.xml");
         var (form, controller, config) = Start();
-        var saved = Path.Combine(dir, ConfigController.CONFIG_FILE_NEW);
+        // Saved back to the file they were read from.
+        var saved = Path.Combine(dir, ConfigController.CONFIG_FILE_OLD);
 
         Call(controller, "ContextMenuClicked", "current");
-        Assert.True(File.Exists(saved));
         Assert.Equal(AppContext.BaseDirectory, form.txtPath.Text);
+        Assert.Contains(AppContext.BaseDirectory, File.ReadAllText(saved));
         Pump(() => form.btnRun.Enabled);
 
         form.rbtX86.Checked = true;
@@ -152,5 +154,6 @@ public class InstallerTests : IDisposable
         Call(controller, "ContextMenuClicked", "default");
         Assert.Equal(config.GetDefaultPath(), form.txtPath.Text);
         Assert.False(File.Exists(saved));
+        Assert.Equal(config.GetDefaultPath(), Start().form.txtPath.Text);
     }
 }

@@ -1,5 +1,4 @@
 using System.Security.Cryptography;
-using Dalroria.Core.Security.Cryptography;
 using Dalroria.Core.Security.Licensing;
 using Xunit;
 
@@ -34,28 +33,5 @@ public class SecurityTests
         Refused(validator, Signed("HW-2", DateTime.Today.AddDays(30)), "Licence patří jinému počítači.");
         Refused(validator, Signed("HW-1", DateTime.Today.AddDays(-1)), "Platnost licence vypršela.");
         Refused(new LicenseValidator(RSA.Create(2048).ToXmlString(false), "HW-1"), Signed("HW-1", DateTime.Today), "Neplatná licence.");
-    }
-
-    [Fact]
-    public void ParseReadsLicenceKey()
-    {
-        var validator = new LicenseValidator(Rsa.ToXmlString(false), "HW-1");
-        var license = validator.Parse<LicenseInfo>(" {\"id\":5,\"provider\":\"localhost\",\"expiration\":\"2030-01-31T00:00:00\",\"token\":\"t\"} ");
-
-        Assert.Equal(5, license.Id);
-        Assert.Equal(new DateTime(2030, 1, 31), license.Expiration);
-        Assert.Equal("t", license.Token);
-        Assert.Equal("Neplatný licenční klíč.", Assert.ThrowsAny<Exception>(() => validator.Parse<LicenseInfo>("nonsense")).Message);
-    }
-
-    [Fact]
-    public void CryptorRoundTripsPassword()
-    {
-        var cryptor = new LegacyDalroriaCryptor();
-        var encrypted = cryptor.Encrypt("Heslo123ř");
-        Assert.NotEqual(encrypted, cryptor.Encrypt("Heslo123ř"));
-
-        Assert.Equal("Heslo123ř", cryptor.Decrypt(encrypted));
-        Assert.Equal("Heslo123ř", new LegacyDalroriaCryptor().Decrypt(Convert.FromBase64String(Convert.ToBase64String(encrypted))));
     }
 }

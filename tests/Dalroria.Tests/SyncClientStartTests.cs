@@ -13,7 +13,7 @@ using File = System.IO.File;
 namespace Dalroria.Tests;
 
 [Collection("UI")]
-public class SyncClientStartTests
+public class SyncClientStartTests : IClassFixture<SyncStandIns>
 {
     // Generated for this run only; the private half is never written anywhere.
     private static readonly RSA Rsa = RSA.Create(2048);
@@ -125,6 +125,35 @@ public class SyncClientStartTests
         var saved = Dalroria.Core.Xml.Serializer.Deserialize<Config>(new StringReader(File.ReadAllText(GetConfigFile(controller))));
         Assert.Equal("Firma", saved.License.Customer);
         Assert.False(controller.ValidateLicense());
+    }
+
+    [Fact]
+    public void UpdateAtStartFetchesANewFileFromTheUpdateService()
+    {
+        var root = AppContext.BaseDirectory;
+        while (!File.Exists(Path.Combine(root, "Dalroria.slnx"))) root = Path.GetDirectoryName(root);
+        var name = $"update{Guid.NewGuid():N}.txt";
+        var served = Path.Combine(root, "stubs", "UpdateService", "files", "SNC", name);
+        var landed = Path.Combine(Application.StartupPath, name);
+        File.WriteAllText(served, "nový");
+        var box = new System.Windows.Forms.RichTextBox();
+        var proxy = System.Net.WebRequest.DefaultWebProxy;
+        // As http_proxy does for the program: the vendor's address reaches the update stand-in.
+        System.Net.WebRequest.DefaultWebProxy = new System.Net.WebProxy("http://127.0.0.1:8085", true);
+        try
+        {
+            var update = Updater.Update(new Dalroria.Core.App.Updater.ConsoleUpdateProgressWriter(new Dalroria.UI.Controls.RichTextBox.ConsoleWriter(box), Color.Green, Color.DimGray, Color.Red, "    "));
+            while (!update.IsCompleted) { Application.DoEvents(); Thread.Sleep(5); }
+            update.GetAwaiter().GetResult();
+            Assert.Equal("nový", File.ReadAllText(landed));
+            Assert.Matches(name + ".*AKTUALIZOVÁNO", box.Text);
+        }
+        finally
+        {
+            System.Net.WebRequest.DefaultWebProxy = proxy;
+            File.Delete(served);
+            File.Delete(landed);
+        }
     }
 
     private static string GetConfigFile(ConfigController controller) =>

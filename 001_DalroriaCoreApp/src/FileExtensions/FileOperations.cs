@@ -24,17 +24,18 @@ namespace Dalroria.Core.App
         public static bool Exists(this File file, string root) => System.IO.File.Exists(file.AbsolutePath(root));
 
         /// <summary>
-        /// Download: missing under root, Update: the source is newer, New: the local copy is newer, Local: the same.
+        /// Update: missing under root, Download: the source is newer, New: the local copy is newer, Local: the same
+        /// (the Updater keeps a file under a Keep mask unless its status is Update).
         /// </summary>
         public static FileStatus GetStatus(this File file, string root)
         {
-            if (!file.Exists(root)) { return FileStatus.Download; }
+            if (!file.Exists(root)) { return FileStatus.Update; }
 
             var seconds = (file.Date - System.IO.File.GetLastWriteTime(file.AbsolutePath(root))).TotalSeconds;
 
             if (Math.Abs(seconds) < 2) { return FileStatus.Local; }
 
-            return seconds > 0 ? FileStatus.Update : FileStatus.New;
+            return seconds > 0 ? FileStatus.Download : FileStatus.New;
         }
 
         /// <summary>
