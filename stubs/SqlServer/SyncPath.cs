@@ -164,7 +164,8 @@ public partial class Engine
         try
         {
             if (value != null && column.Type is "decimal" or "numeric" or "money") return Convert.ToDecimal(value, CultureInfo.InvariantCulture);
-            if (value != null && column.Type is "date" or "datetime") return column.Type == "date" ? Convert.ToDateTime(value, CultureInfo.InvariantCulture).Date : Convert.ToDateTime(value, CultureInfo.InvariantCulture);
+            if (value != null && column.Type is "date") return Convert.ToDateTime(value, CultureInfo.InvariantCulture).Date;
+            if (value != null && column.Type is "datetime") return Convert.ToDateTime(value, CultureInfo.InvariantCulture);
         }
         catch (Exception e) when (e is FormatException or InvalidCastException or OverflowException)
         {

@@ -13,15 +13,24 @@ public sealed class SqlStandIn : IDisposable
 {
     private readonly Process process;
 
+    /// <summary>The repository's folder, where Dalroria.slnx lies, above the tests' output folder.</summary>
+    public static string Root
+    {
+        get
+        {
+            var root = AppContext.BaseDirectory;
+            while (!File.Exists(Path.Combine(root, "Dalroria.slnx"))) root = Path.GetDirectoryName(root);
+            return root;
+        }
+    }
+
     public SqlStandIn()
     {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Dalroria.slnx"))) root = Path.GetDirectoryName(root);
         var listener = new TcpListener(IPAddress.Loopback, 0);
         listener.Start();
         Port = ((IPEndPoint)listener.LocalEndpoint).Port;
         listener.Stop();
-        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(root, "stubs", "SqlServer", "bin", "Debug", "net10.0", "SqlServer.dll")}\" --port {Port}") { UseShellExecute = false, RedirectStandardOutput = true });
+        process = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(Root, "stubs", "SqlServer", "bin", "Debug", "net10.0", "SqlServer.dll")}\" --port {Port}") { UseShellExecute = false, RedirectStandardOutput = true });
         process.StandardOutput.ReadLine();
     }
 

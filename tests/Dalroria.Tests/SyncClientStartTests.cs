@@ -130,10 +130,8 @@ public class SyncClientStartTests : IClassFixture<SyncStandIns>
     [Fact]
     public void UpdateAtStartFetchesANewFileFromTheUpdateService()
     {
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Dalroria.slnx"))) root = Path.GetDirectoryName(root);
         var name = $"update{Guid.NewGuid():N}.txt";
-        var served = Path.Combine(root, "stubs", "UpdateService", "files", "SNC", name);
+        var served = Path.Combine(SqlStandIn.Root, "stubs", "UpdateService", "files", "SNC", name);
         var landed = Path.Combine(Application.StartupPath, name);
         File.WriteAllText(served, "nový");
         var box = new System.Windows.Forms.RichTextBox();

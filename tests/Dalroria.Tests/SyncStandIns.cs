@@ -19,9 +19,7 @@ public sealed class SyncStandIns
         {
         }
 
-        var root = AppContext.BaseDirectory;
-        while (!File.Exists(Path.Combine(root, "Dalroria.slnx"))) root = Path.GetDirectoryName(root);
-        using var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(root, "stubs", "start.sh")) { UseShellExecute = false });
+        using var start = Process.Start(new ProcessStartInfo("bash", Path.Combine(SqlStandIn.Root, "stubs", "start.sh")) { UseShellExecute = false });
         start.WaitForExit();
     }
 }
