@@ -182,6 +182,8 @@ namespace Dalroria.Installer
                 {
                     licenseController.CreateLicense(mainForm);
                     await ValidateLicence();
+                    // ValidateLicence enables the button again; it stays disabled until Run ends.
+                    mainForm.btnRun.Enabled = false;
                 }
 
                 if (!isLicenseValid)
@@ -195,8 +197,8 @@ namespace Dalroria.Installer
                     await updater.Update();
                 }
 
-                // CreateFile writes only files that are absent, so later runs leave existing
-                // copies unchanged.
+                // CreateFile writes only files that are absent or differ, so later runs follow a
+                // changed target folder or platform.
                 CreateRegsvrBat();
                 CreateInstallReg();
                 console.Write("Hotovo\r\n", System.Drawing.Color.Blue);
@@ -323,9 +325,9 @@ namespace Dalroria.Installer
         private void CreateFile(string name, string content)
         {
             // Files go to the config's BaseDirectory, not to the target folder. An existing file
-            // is never overwritten or reported.
+            // with the same content is left alone and not reported.
             var fileName = Path.Combine(configController.BaseDirectory, name);
-            if (!File.Exists(fileName))
+            if (!File.Exists(fileName) || File.ReadAllText(fileName) != content)
             {
                 File.WriteAllText(fileName, content);
                 console.Write($"Vytvořen soubor {name}\r\n", System.Drawing.Color.Green);

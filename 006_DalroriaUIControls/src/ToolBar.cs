@@ -22,7 +22,7 @@ public class ToolBar : Panel
 {
     /// <summary>
     /// Shared by every button that Show creates; Clear removes its associations together with the
-    /// controls.
+    /// controls, which it disposes.
     /// </summary>
     private readonly ToolTip toolTip;
     private IContainer components = null;
@@ -30,7 +30,7 @@ public class ToolBar : Panel
     public ToolBar()
     {
         InitializeComponent();
-        toolTip = new ToolTip();
+        toolTip = new ToolTip(components);
         FixedItems = new List<MenuItem>();
     }
 
@@ -42,8 +42,10 @@ public class ToolBar : Panel
 
     public void Clear()
     {
+        var controls = Controls.Cast<Control>().ToList();
         Controls.Clear();
         toolTip.RemoveAll();
+        controls.ForEach(c => c.Dispose());
     }
 
     /// <summary>

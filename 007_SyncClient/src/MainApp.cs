@@ -162,6 +162,7 @@ public class MainAppHandler
       {
          await services.DisposeAsync();
          Application.Restart();
+         return;
       }
 
       var configController = services.GetRequiredService<ConfigController>();

@@ -53,7 +53,7 @@ public sealed partial class MainForm : Form
       themeGallery.Name = ThemeName.MetroOrange;
       ResourceImageLoader.Create(this, imageList, Resources.ResourceManager);
       Text = string.Empty;
-      timer = new Timer
+      timer = new Timer(components)
       {
          Interval = 1000
       };

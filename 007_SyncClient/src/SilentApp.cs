@@ -30,6 +30,7 @@ public static class SilentApp
          {
             services.Dispose();
             Application.Restart();
+            return;
          }
 
          var licenseValidator = services.GetRequiredService<LicenseValidator>();

@@ -54,6 +54,8 @@ public class DbUpdaterTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.Equal(new Version(1, 2, 0), adapter.GetVersion());
         Assert.Equal(tables, adapter.CreateCommand("SELECT COUNT(*) FROM sys.Tables").ExecuteScalar<int>());
         Assert.DoesNotContain(console.Lines, l => l.Contains("Update completed"));
+        // Without a progress writer the failure reaches the caller.
+        await Assert.ThrowsAsync<Microsoft.Data.SqlClient.SqlException>(() => new DbUpdater(adapter.GetConnection, null).Run(scripts.Append(new DbScript("1.3.0 Broken.sql", "MERGE A"))));
 
         console.Lines.Clear();
         await updater.Run(scripts);

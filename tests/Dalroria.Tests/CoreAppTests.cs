@@ -113,6 +113,24 @@ public class CoreAppTests : IDisposable
     }
 
     [Fact]
+    public async Task UpdaterWithDefaultsCopiesZipsWholeAndNeedsNoWriterOrRoot()
+    {
+        var src = Directory.CreateDirectory(Path.Combine(dir, "src")).FullName;
+        var dst = Path.Combine(dir, "dst");
+        using (var archive = new ZipArchive(File.Create(Path.Combine(src, "pack.zip")), ZipArchiveMode.Create))
+        {
+            using var w = new StreamWriter(archive.CreateEntry("inner.txt").Open());
+            w.Write("inner");
+        }
+
+        await new global::Dalroria.Core.App.Updater.Updater(new FileSystemFileSource(src)) { Root = dst }.Update();
+        Assert.Equal(new[] { "pack.zip" }, Directory.GetFiles(dst).Select(Path.GetFileName));
+
+        // Root left unset stands for the current folder.
+        await new global::Dalroria.Core.App.Updater.Updater(new FileSystemFileSource(Directory.CreateDirectory(Path.Combine(dir, "empty")).FullName)).Update();
+    }
+
+    [Fact]
     public void DateFormatShowsBuildDateOrPlainVersion()
     {
         Assert.Equal("2024.05.17", new Version(2024, 5, 17, 3).DateFormat());

@@ -14,6 +14,11 @@ public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         public int? Amount { get; set; }
     }
 
+    public class Day
+    {
+        public DayOfWeek Id { get; set; }
+    }
+
     private DbAdapter Adapter(string database)
     {
         var adapter = new DbAdapter(server.Config(database));
@@ -63,6 +68,7 @@ public class CoreSqlServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.Null(adapter.CreateCommand("SELECT * FROM Item WHERE Id = 9").ExecuteObject<Item>(allowNull: true));
         Assert.Throws<Exception>(() => adapter.CreateCommand("SELECT * FROM Item").ExecuteObject<Item>());
         Assert.Equal(new[] { "a", "b", "c" }, adapter.CreateCommand("SELECT * FROM Item ORDER BY Id").ExecuteList<Item>().Select(i => i.Name));
+        Assert.Equal(DayOfWeek.Wednesday, adapter.CreateCommand("SELECT Id FROM Item WHERE Id = 3").ExecuteObject<Day>().Id);
         Assert.Equal(new[] { 30 }, (await adapter.CreateCommand("SELECT Amount FROM Item WHERE Amount > 10").ExecuteListAsync(r => r.GetInt32(0))));
 
         adapter.CreateCommand("CREATE TABLE Sale (Price decimal(10,2), Day date)").ExecuteNonQuery();

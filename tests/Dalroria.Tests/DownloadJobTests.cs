@@ -157,6 +157,8 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         var (services, adapter) = Start("Stop", "<BufferSize>1</BufferSize>", box, Country, Product);
         using var _ = services;
         var taskManager = services.GetRequiredService<TaskManager>();
+        var states = new List<bool>();
+        taskManager.StateChanged += (_, running) => states.Add(running);
         var stopped = false;
         // The stop button's command, clicked once the first row is saved.
         box.TextChanged += (_, _) =>
@@ -166,6 +168,7 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
 
         Wait(services.GetRequiredService<DownloadController>().RunDownload());
         Assert.Equal(1, adapter.CreateCommand("SELECT COUNT(*) FROM Country").ExecuteScalar<int>());
+        Assert.Equal(new[] { true, false }, states);
         // The stream in flight ends with the cancelled call as Praha's error; Brno's session is started and ended at once.
         var brno = box.Text.Substring(box.Text.IndexOf("Stahování Pobočka Brno", StringComparison.Ordinal));
         Assert.Contains("přerušeno uživatelem", brno);
@@ -174,6 +177,12 @@ public class DownloadJobTests(SqlStandIn server) : IClassFixture<SqlStandIn>, IC
         Wait(subscriptions);
         Assert.Contains("Cancelled", subscriptions.Result.First().LastDownload.ErrorMessage);
         Assert.Equal("Přerušeno uživatelem", subscriptions.Result.Last().LastDownload.ErrorMessage);
+
+        // A window closed while busy stops its elapsed-time timer.
+        var form = new MainForm { IsProcessRunning = true };
+        var timer = (System.Windows.Forms.Timer)typeof(MainForm).GetField("timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(form);
+        form.Dispose();
+        Assert.False(timer.Enabled);
     }
 
     [Fact]

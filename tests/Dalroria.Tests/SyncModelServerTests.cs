@@ -51,7 +51,7 @@ public class SyncModelServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         var customer = database.FindTable("dbo", "Customer");
         Assert.Equal(1, database.FindTable("dbo", "Country").Level);
         Assert.Equal(2, customer.Level);
-        Assert.Equal(new[] { "Id as int", "CountryId as int", "Name as nvarchar(200)", "Price as decimal(10,2)", "Total as int" }, customer.Columns.Select(c => c.ToString()));
+        Assert.Equal(new[] { "Id as int", "CountryId as int", "Name as nvarchar(100)", "Price as decimal(10,2)", "Total as int" }, customer.Columns.Select(c => c.ToString()));
         Assert.Same(customer.Columns[0], customer.IdentityColumn);
         Assert.True(customer.Columns[0].IsPrimaryKey);
         Assert.True(customer.Columns[4].IsComputed);

@@ -13,7 +13,7 @@ public class SyncModelTests
     private static DbTable Customer(bool withSyncColumns)
     {
         var table = new DbTable(1, "dbo", "Customer");
-        table.Columns.AddRange(new[] { Col("Id", "int", pk: true, identity: true), Col("Name", "nvarchar", 100), Col("Price", "decimal", precision: 10, scale: 2), Col("Total", "decimal", computed: true, precision: 12, scale: 2) });
+        table.Columns.AddRange(new[] { Col("Id", "int", pk: true, identity: true), Col("Name", "nvarchar", 200), Col("Price", "decimal", precision: 10, scale: 2), Col("Total", "decimal", computed: true, precision: 12, scale: 2) });
         table.IdentityColumn = table.Columns[0];
         if (withSyncColumns)
         {

@@ -36,7 +36,9 @@ public class UIControlsTests
         MenuItem[] menu = [new Items.Placeholder { Width = 10 }, new Items.Button { Text = "B", Width = 50 }, new Items.Button { Text = "Skrytý", Visible = false },
             new Items.Label { Text = "Popis", Aligment = Items.ItemAligment.Right }, new Items.Separator { Aligment = Items.ItemAligment.Right }];
         toolBar.Show(menu);
+        var first = toolBar.Controls.Cast<Control>().ToList();
         toolBar.Show(menu);
+        Assert.All(first, c => Assert.True(c.IsDisposed));
 
         var controls = toolBar.Controls.Cast<Control>().ToList();
         Assert.Equal(4, controls.Count);
@@ -78,6 +80,12 @@ public class UIControlsTests
         Assert.Equal(new object[] { "Blue" }, picked);
     }
 
+    private class CountedView(PropertyGrid grid) : PropertyGridView("První", null, new object(), grid)
+    {
+        public int Deactivated;
+        public override void Deactivate() => Deactivated++;
+    }
+
     [Fact]
     public void ViewManagerActivatesTheOwningViewOfTheSelectedNode()
     {
@@ -90,7 +98,7 @@ public class UIControlsTests
         form.Show();
         var manager = new ViewManager(tree, toolBar, content, console);
         var grid = new PropertyGrid();
-        var first = new PropertyGridView("První", null, new object(), grid);
+        var first = new CountedView(grid);
         first.Menu.Add(new Items.Button { Text = "Akce" });
         first.UsedControls.Add(console);
         var second = new EmptyView("Druhý", null);
@@ -117,6 +125,7 @@ public class UIControlsTests
 
         tree.SelectedNode = outside;
         Assert.Null(manager.ActiveView);
+        Assert.Equal(2, first.Deactivated);
         Assert.Empty(toolBar.Controls);
         Assert.False(grid.Visible);
         Assert.True(console.Visible);

@@ -118,17 +118,20 @@ namespace Dalroria.Core.App.FileSource
 
         public async Task<byte[]> DownloadData(string url, string name)
         {
-            var archive = await DownloadZip(url);
+            using (var archive = await DownloadZip(url))
+            {
+                Validate(archive, name);
 
-            Validate(archive, name);
-
-            return UnZip(archive);
+                return UnZip(archive);
+            }
         }
 
         private static async Task<ZipArchive> DownloadZip(string url)
         {
-            var client = new WebClient();
-            return new ZipArchive(new MemoryStream(await client.DownloadDataTaskAsync(url)));
+            using (var client = new WebClient())
+            {
+                return new ZipArchive(new MemoryStream(await client.DownloadDataTaskAsync(url)));
+            }
         }
 
         private static void Validate(ZipArchive archive, string name)
@@ -142,7 +145,10 @@ namespace Dalroria.Core.App.FileSource
         private static byte[] UnZip(ZipArchive archive)
         {
             var stream = new MemoryStream();
-            archive.Entries[0].Open().CopyTo(stream);
+            using (var entry = archive.Entries[0].Open())
+            {
+                entry.CopyTo(stream);
+            }
 
             return stream.ToArray();
         }

@@ -60,7 +60,10 @@ namespace Dalroria.Core.App.FileSource
         private byte[] Extract(ZipArchiveEntry entry)
         {
             var stream = new MemoryStream();
-            entry.Open().CopyTo(stream);
+            using (var entryStream = entry.Open())
+            {
+                entryStream.CopyTo(stream);
+            }
 
             return stream.ToArray();
         }

@@ -22,7 +22,7 @@ namespace Dalroria.Core.App.Updater
         public Updater(IFileSource fileSource, IUpdateProgressWriter progressWriter = null, int delay = 0, bool extractZips = false)
         {
             this.fileSource = fileSource;
-            this.progressWriter = progressWriter;
+            this.progressWriter = progressWriter ?? new AggregateUpdateProgressWriter();
             this.delay = delay;
 
             IgnoreMasks = new List<string>();
@@ -64,7 +64,7 @@ namespace Dalroria.Core.App.Updater
 
                     if (delay > 0) { await Task.Delay(delay); }
 
-                    updatedFiles += await Update(file, true);
+                    updatedFiles += await Update(file, ExtractZips);
                 }
             }
 
@@ -72,7 +72,7 @@ namespace Dalroria.Core.App.Updater
 
             if (AllowRestart && RestartNeeded)
             {
-                var restartFlagFile = Path.Combine(Root, RESTART_FLAG_FILE);
+                var restartFlagFile = Path.Combine(Root.IfNullOrWhiteSpace(Directory.GetCurrentDirectory()), RESTART_FLAG_FILE);
                 await System.IO.File.WriteAllTextAsync(restartFlagFile, "");
 
                 progressWriter.Restarting();
@@ -155,8 +155,7 @@ namespace Dalroria.Core.App.Updater
                     foreach (var file in zipFileSource.GetFiles())
                     {
                         file.Path = Path.Combine(zip.Path, file.Path);
-                        updatedFiles++;
-                        await Update(file, false);
+                        updatedFiles += await Update(file, false);
                     }
                     return updatedFiles;
                 }
@@ -190,7 +189,7 @@ namespace Dalroria.Core.App.Updater
 
         private bool IsAfterRestart()
         {
-            var restartFlagFile = Path.Combine(Root, RESTART_FLAG_FILE);
+            var restartFlagFile = Path.Combine(Root.IfNullOrWhiteSpace(Directory.GetCurrentDirectory()), RESTART_FLAG_FILE);
 
             if (System.IO.File.Exists(restartFlagFile))
             {

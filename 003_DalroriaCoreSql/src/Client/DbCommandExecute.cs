@@ -26,7 +26,7 @@ namespace Dalroria.Core.Sql.Client
             {
                 scalar = dbCommand.Command.ExecuteScalar();
 
-                if (scalar is DBNull)
+                if (scalar is DBNull || scalar is null)
                 {
                     return default(T);
                 }

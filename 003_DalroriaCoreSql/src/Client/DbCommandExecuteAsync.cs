@@ -19,7 +19,7 @@ public static class DbCommandExecuteAsync
 	{
 		await using DbConnection connection = await dbCommand.OpenConnectionAsync();
 		object result = await dbCommand.Command.ExecuteScalarAsync();
-		return result is DBNull ? default : (T) result;
+		return result is DBNull or null ? default : (T) result;
 	}
 
 	// ExecuteIdentityAsync

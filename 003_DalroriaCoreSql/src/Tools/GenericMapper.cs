@@ -47,7 +47,7 @@ public class GenericMapper<T>
 		{
 			if (!rdr.IsDBNull(mapping.Ordinal))
 			{
-				var value = Convert.ChangeType(rdr.GetValue(mapping.Ordinal), mapping.Type);
+				var value = mapping.Type.IsEnum ? Enum.ToObject(mapping.Type, rdr.GetValue(mapping.Ordinal)) : Convert.ChangeType(rdr.GetValue(mapping.Ordinal), mapping.Type);
 				mapping.Property.SetValue(obj, value, null);
 			}
 		}

@@ -36,7 +36,7 @@ public class DbUpdater
 				scope.Complete();
 				version = script.Version;
 			}
-			catch (Exception ex)
+			catch (Exception ex) when (this.writer is not null)
 			{
 				this.writer?.Exception(ex);
 				return;

@@ -8,7 +8,7 @@ public static class ModalDialog
 {
     public static bool Show<T>(T control, string title, Func<T, string> validator, Control parent, int padding = 20) where T : Control
     {
-        var pageOptions = new ModalDialogForm
+        using var pageOptions = new ModalDialogForm
         {
             Text = title,
             ClientSize = control.Size,

@@ -138,11 +138,12 @@ public class BrowsableListPropertyDescriptor<T> : PropertyDescriptor
     public override Type ComponentType => browsableList.GetType();
 
     /// <summary>
-    /// An element's runtime type name is its row label, and its ToString is the row description.
+    /// An element's runtime type name is its row label, and its ToString is the row description;
+    /// a null element shows the list's element type and no description.
     /// </summary>
-    public override string DisplayName => browsableList[index].GetType().Name;
+    public override string DisplayName => PropertyType.Name;
 
-    public override string Description => browsableList[index].ToString();
+    public override string Description => browsableList[index]?.ToString();
 
     /// <summary>
     /// The component argument is not used; the value is read from the list captured at
@@ -157,7 +158,7 @@ public class BrowsableListPropertyDescriptor<T> : PropertyDescriptor
 
     public override string Name => "#" + index.ToString(CultureInfo.InvariantCulture);
 
-    public override Type PropertyType => browsableList[index].GetType();
+    public override Type PropertyType => browsableList[index]?.GetType() ?? typeof(T);
 
     public override void ResetValue(object component)
     { }

@@ -51,14 +51,15 @@ public class ColorConverter : JsonConverter<Color>
         {
             var name = value.Name;
             // A colour built from numbers has a hex ARGB name, which starts with "ff" when it is
-            // opaque; such colours are written as R;G;B, while named colours keep their name.
+            // opaque; such colours are written as R;G;B, other ones as #AARRGGBB, while named
+            // colours keep their name.
             if (name.StartsWith("ff"))
             {
                 writer.WriteStringValue(@$"{value.R};{value.G};{value.B}");
             }
             else
             {
-                writer.WriteStringValue(name);
+                writer.WriteStringValue(value.IsNamedColor ? name : "#" + name);
             }
         }
     }

@@ -129,10 +129,10 @@ public class ViewManager
             }
         }
 
-        // A node outside every view clears the active view and resets the toolbar, the content
-        // panel and the managed controls.
+        // A node outside every view deactivates and clears the active view and resets the toolbar,
+        // the content panel and the managed controls.
+        DeactivateView(ActiveView);
         ActiveView = null;
-        DeactivateView(null);
     }
 
     public void ActivateView(IView view, object parameter = null)

@@ -16,9 +16,12 @@ namespace Sync.Client.Views
 
     public void Stop()
     {
+      // Raised once: after Cancel the token's callback has already raised the stopped state, and
+      // a second Stop finds nothing running.
+      var running = cancellationTokenSource?.IsCancellationRequested == false;
       cancellationTokenSource?.Dispose();
       cancellationTokenSource = null;
-      StateChanged?.Invoke(this, false);
+      if (running) StateChanged?.Invoke(this, false);
     }
 
     public void Cancel() => cancellationTokenSource.Cancel();

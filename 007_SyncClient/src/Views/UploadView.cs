@@ -39,9 +39,9 @@ public class UploadView : EmptyView
         }
     }
 
-    private void Reload(object? par = null)
+    private async void Reload(object? par = null)
     {
-        LoadSubTree();
+        await LoadSubTree();
         Activate(null);
     }
 

@@ -35,7 +35,8 @@ namespace Sync.Model.DbObjects
                         return $"{Type}(max)";
                     }
 
-                    return $"{Type}({MaxLength})";
+                    // MaxLength is the catalog's length in bytes; nchar and nvarchar take two a character.
+                    return $"{Type}({(Type == "nchar" || Type == "nvarchar" ? MaxLength / 2 : MaxLength)})";
                 }
 
                 return Type;

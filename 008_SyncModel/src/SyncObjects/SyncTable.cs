@@ -234,9 +234,9 @@ namespace Sync.Model.SyncObjects
             foreach (var column in DbTable.Columns)
             {
                 if(column.IsComputed) continue;
-                if (column.Name == TSTColumn.Name) continue;
+                if (column.HasName(TSTColumn.Name)) continue;
 
-                if (ModelTable.IsAllowedColumn(column.Name) || column.Name == UIDColumn.Name || column.Name == SIDColumn.Name)
+                if (ModelTable.IsAllowedColumn(column.Name) || column.HasName(UIDColumn.Name) || column.HasName(SIDColumn.Name))
                 {
                     sb.Append(column.Name, ",");
                     if (includeTypeDeclaration)
@@ -257,9 +257,9 @@ namespace Sync.Model.SyncObjects
                 if(ModelTable.IsAllowedColumn(column.Name) == false) continue;
                 if (column.IsComputed) continue;
                 if (column.IsPrimaryKey) continue;
-                if (column.Name == TSTColumn.Name) continue;
-                if (column.Name == UIDColumn.Name) continue;
-                if (column.Name == SIDColumn.Name) continue;
+                if (column.HasName(TSTColumn.Name)) continue;
+                if (column.HasName(UIDColumn.Name)) continue;
+                if (column.HasName(SIDColumn.Name)) continue;
 
                 sb.Append($"{column.Name}=X.{column.Name}", ",");
             }
