@@ -170,7 +170,7 @@ public partial class Engine
             return result;
         }
 
-        if (Regex.IsMatch(sql, @"^SELECT Tab\.object_id, Col\.name, TP\.name, Col\.is_identity, Col\.is_computed, Col\.max_length, Col\.precision, Col\.scale, (Pk\.key_ordinal|0 as key_ordinal) FROM ", options))
+        if (Regex.IsMatch(sql, @"^SELECT Tab\.object_id, Col\.name, TP\.name, Col\.is_identity, Col\.is_computed, Col\.max_length, Col\.precision, Col\.scale, (Pk\.key_ordinal|NULL as key_ordinal) FROM ", options))
         {
             var view = Regex.IsMatch(sql, @"FROM sys\.views Tab", options);
             IEnumerable<Table> tables = view ? db.Views : db.Tables;
@@ -188,7 +188,7 @@ public partial class Engine
                 foreach (var c in t.Columns)
                 {
                     var key = t.PrimaryKey.FindIndex(k => k.Equals(c.Name, StringComparison.OrdinalIgnoreCase));
-                    result.Rows.Add([t.Id, c.Name, c.Type, c.Identity, c.Computed, c.MaxLength, c.TypePrecision, c.TypeScale, view ? 0 : key >= 0 ? key + 1 : null]);
+                    result.Rows.Add([t.Id, c.Name, c.Type, c.Identity, c.Computed, c.MaxLength, c.TypePrecision, c.TypeScale, view ? null : key >= 0 ? key + 1 : null]);
                 }
             return result;
         }

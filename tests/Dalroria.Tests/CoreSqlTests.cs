@@ -34,6 +34,7 @@ public class CoreSqlTests
         var plain = new DbScript("Update.sql", "select 1");
         Assert.Equal(new Version(0, 0, 0), plain.Version);
         Assert.Equal("Update.sql", plain.ToString());
+        Assert.Equal("1.2.0 Title.sql", new DbScript("1.2 Title.sql", "select 1").ToString());
     }
 
     [Fact]

@@ -81,6 +81,7 @@ public class SyncModelServerTests(SqlStandIn server) : IClassFixture<SqlStandIn>
         Assert.True(view.DbTable.IsView);
         Assert.Equal("SiteId", view.SIDColumn.Name);
         Assert.Contains(view.DbTable.Columns, c => c.Name == "SyncUID");
+        Assert.DoesNotContain(view.DbTable.Columns, c => c.IsPrimaryKey);
         Assert.False(view.IndexMissing);
     }
 

@@ -190,10 +190,12 @@ public class UIControlsTests
         Assert.Equal("abc 100%", box.Text.TrimEnd('\n'));
 
         writer.Clear();
+        Clipboard.SetText("mine");
         for (var i = 0; i < 30; i++) { writer.Write($"line {i:00}\n"); }
         Assert.True(box.TextLength <= 210);
         Assert.EndsWith("line 29\n", box.Text);
         Assert.StartsWith("line ", box.Text);
+        Assert.Equal("mine", Clipboard.GetText());
     }
 
     [Fact]

@@ -34,7 +34,7 @@ public class DbScript
 			if (Version.TryParse(versionStr, out var version))
 			{
 				name = name[(n + 1) ..];
-				return version;
+				return version.Build < 0 ? new Version(version.Major, version.Minor, 0) : version;
 			}
 		}
 

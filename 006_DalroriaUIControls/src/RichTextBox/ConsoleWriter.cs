@@ -138,7 +138,7 @@ public class ConsoleWriter : IConsoleWriter
         {
             var pos = (richTextBox.Text.IndexOf('\n', maxTextLength / 10)) + 1;
             richTextBox.Select(0, pos);
-            richTextBox.Cut();
+            richTextBox.SelectedText = "";
         }
     }
 

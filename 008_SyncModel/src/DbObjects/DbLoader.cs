@@ -182,7 +182,7 @@ namespace Sync.Model.DbObjects
 
         private const string SQL_LOAD_VIEW = @"
             SELECT 
-                Tab.object_id, Col.name, TP.name, Col.is_identity, Col.is_computed, Col.max_length, Col.precision, Col.scale, 0 as key_ordinal
+                Tab.object_id, Col.name, TP.name, Col.is_identity, Col.is_computed, Col.max_length, Col.precision, Col.scale, NULL as key_ordinal
             FROM 
                 sys.views Tab
                 INNER JOIN sys.schemas Sch on Sch.schema_id = Tab.schema_id 
