@@ -188,7 +188,7 @@ public partial class Engine
                 foreach (var c in t.Columns)
                 {
                     var key = t.PrimaryKey.FindIndex(k => k.Equals(c.Name, StringComparison.OrdinalIgnoreCase));
-                    result.Rows.Add([t.Id, c.Name, c.Type, c.Identity, c.Computed, c.MaxLength, c.TypePrecision, c.TypeScale, view ? null : key >= 0 ? key + 1 : null]);
+                    result.Rows.Add([t.Id, c.Name, c.Type, c.Identity, c.Computed, c.MaxLength, c.TypePrecision, c.TypeScale, key >= 0 ? key + 1 : null]);
                 }
             return result;
         }
