@@ -134,7 +134,7 @@ namespace Dalroria.Core.App.Updater
         {
             if (AllowRestart && file.IsExecutableFile() && file.Exists(Root))
             {
-                file.Move(file.FullPath + ".old", Root);
+                file.Move(file.FullPath + "." + OLD_FLAG_EXTENSION, Root);
                 RestartNeeded = true;
             }
 
