@@ -94,15 +94,15 @@ namespace Dalroria.Core.App.FileSource
 
                                 var uid = GetAttributeValue(node, parameters.UidAttribute) ?? "";
                                 var location = parameters.FileLocation.IfNullOrEmpty("Files/" + GetAttributeValue(node, "Location"));
-                                var url = $"{URL_BASE}/{location}/{uid}.zip";
+                                var fileUrl = $"{URL_BASE}/{location}/{uid}.zip";
 
                                 if (cache != null)
                                 {
-                                    file.GetData = () => cache.GetData(uid, () => DownloadData(url, file.Name));
+                                    file.GetData = () => cache.GetData(uid, () => DownloadData(fileUrl, file.Name));
                                 }
                                 else
                                 {
-                                    file.GetData = () => DownloadData(url, file.Name);
+                                    file.GetData = () => DownloadData(fileUrl, file.Name);
                                 }
 
                                 return file;
