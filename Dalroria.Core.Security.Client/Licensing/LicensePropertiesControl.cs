@@ -25,8 +25,8 @@ namespace Dalroria.Core.Security.Client.Licensing
         public LicensePropertiesControl()
         {
             InitializeComponent();
-            foreach (Control elementCollection in Controls)
-                if (elementCollection is TextBox textBox) textBox.Text = "";
+            foreach (Control control in Controls)
+                if (control is TextBox textBox) textBox.Text = "";
         }
 
         public bool IsExpanded
