@@ -23,10 +23,10 @@ public class SqlConfigurationBuilder : IConfigurationBuilder
 
 	public IConfigurationRoot Build()
 	{
-		foreach (IConfigurationSource item in this.Sources)
+		foreach (IConfigurationSource source in this.Sources)
 		{
-			IConfigurationProvider val = item.Build(this);
-			this.Providers.Add(val);
+			IConfigurationProvider provider = source.Build(this);
+			this.Providers.Add(provider);
 		}
 		return new ConfigurationRoot(this.Providers);
 	}
