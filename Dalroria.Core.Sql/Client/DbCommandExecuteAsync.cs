@@ -25,22 +25,22 @@ public static class DbCommandExecuteAsync
 	// ExecuteIdentityAsync
 	public static async Task<int> ExecuteIdentityAsync(this DbCommand dbCommand)
 	{
-		SqlCommand command = dbCommand.Command;
-		SqlCommand comm = new();
+		SqlCommand identityCommand = dbCommand.Command;
+		SqlCommand scopeCommand = new();
 		await using DbConnection connection = await dbCommand.OpenConnectionAsync();
-		command.Connection = connection.Connection;
-		comm.Connection = connection.Connection;
-		if (command.CommandType == CommandType.StoredProcedure)
+		identityCommand.Connection = connection.Connection;
+		scopeCommand.Connection = connection.Connection;
+		if (identityCommand.CommandType == CommandType.StoredProcedure)
 		{
-			await command.ExecuteNonQueryAsync();
-			comm.CommandText = "select @@identity";
+			await identityCommand.ExecuteNonQueryAsync();
+			scopeCommand.CommandText = "select @@identity";
 		}
 		else
 		{
-			comm.CommandText = command.CommandText + "\r\n SELECT SCOPE_IDENTITY()";
-			comm.Parameters.AddRange(command.CloneParameters());
+			scopeCommand.CommandText = identityCommand.CommandText + "\r\n SELECT SCOPE_IDENTITY()";
+			scopeCommand.Parameters.AddRange(identityCommand.CloneParameters());
 		}
-		object result = await comm.ExecuteScalarAsync();
+		object result = await scopeCommand.ExecuteScalarAsync();
 		if (result is null || result is DBNull) throw new Exception("IdentityInsertException");
 		return Convert.ToInt32(result);
 	}
