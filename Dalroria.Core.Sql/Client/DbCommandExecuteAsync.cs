@@ -59,7 +59,7 @@ public static class DbCommandExecuteAsync
 	{
 		await using DbConnection connection = await dbCommand.OpenConnectionAsync();
 		SqlDataReader rdr = await dbCommand.Command.ExecuteReaderAsync(CommandBehavior.CloseConnection);
-		Dalroria.Core.Sql.Tools.GenericMapper<T> mapper = new Dalroria.Core.Sql.Tools.GenericMapper<T>(rdr, static () => new T());
+		Tools.GenericMapper<T> mapper = new Tools.GenericMapper<T>(rdr, static () => new T());
 		T result = await rdr.ReadRowAsync(mapper.ProcessRow, allowNull, forceSingleRow);
 		await rdr.CloseAsync();
 		return result;
@@ -81,7 +81,7 @@ public static class DbCommandExecuteAsync
 	{
 		await using DbConnection connection = await dbCommand.OpenConnectionAsync();
 		SqlDataReader rdr = await dbCommand.Command.ExecuteReaderAsync( CommandBehavior.CloseConnection);
-		Dalroria.Core.Sql.Tools.GenericMapper<T> mapper = new Dalroria.Core.Sql.Tools.GenericMapper<T>(rdr, static () => new T());
+		Tools.GenericMapper<T> mapper = new Tools.GenericMapper<T>(rdr, static () => new T());
 		List<T> result = new();
 		await foreach (var row in rdr.ReadRowsAsync(mapper.ProcessRow))
 			result.Add(row);
