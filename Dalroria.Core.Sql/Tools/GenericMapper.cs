@@ -41,18 +41,18 @@ public class GenericMapper<T>
 
 	public T ProcessRow(SqlDataReader rdr)
 	{
-		var obj = this.create();
+		var instance = this.create();
 
 		foreach (var mapping in this.mappings)
 		{
 			if (!rdr.IsDBNull(mapping.Ordinal))
 			{
 				var value = mapping.Type.IsEnum ? Enum.ToObject(mapping.Type, rdr.GetValue(mapping.Ordinal)) : Convert.ChangeType(rdr.GetValue(mapping.Ordinal), mapping.Type);
-				mapping.Property.SetValue(obj, value, null);
+				mapping.Property.SetValue(instance, value, null);
 			}
 		}
 
-		return obj;
+		return instance;
 	}
 
 	private class ColumnMapping
