@@ -29,11 +29,11 @@ public class DbScript
 	{
 		if (name.Contains('.') && name.Contains(' '))
 		{
-			var n = name.IndexOf(' ');
-			var versionStr = name[..n];
+			var spaceIndex = name.IndexOf(' ');
+			var versionStr = name[..spaceIndex];
 			if (Version.TryParse(versionStr, out var version))
 			{
-				name = name[(n + 1) ..];
+				name = name[(spaceIndex + 1) ..];
 				return version.Build < 0 ? new Version(version.Major, version.Minor, 0) : version;
 			}
 		}
