@@ -65,22 +65,22 @@ namespace Sync.Model.DbObjects
 
         private void CalculateLevels(Dictionary<int, DbTable> tables)
         {
-            int count = 1;
+            int level = 1;
             int maxLevel = tables.Count;
-            int unchanged;
+            int assigned;
             do
             {
-                unchanged = 0;
+                assigned = 0;
                 foreach (DbTable table in tables.Values)
                 {
-                    if (IsOnLevel(count, table))
+                    if (IsOnLevel(level, table))
                     {
-                        table.SetLevel(count);
-                        unchanged++;
+                        table.SetLevel(level);
+                        assigned++;
                     }
                 }
-                count++;
-            } while (unchanged > 0 && count <= maxLevel);
+                level++;
+            } while (assigned > 0 && level <= maxLevel);
         }
 
         private static bool IsOnLevel(int level, DbTable table)
