@@ -22,10 +22,10 @@ public class ResourceImageLoader
     {
         // Mono's Form has no DpiChanged event; the images are chosen once for the form's DPI.
         this.imageList = imageList;
-        var s = resourceManager.GetResourceSet(Thread.CurrentThread.CurrentUICulture, createIfNotExists: true, tryParents: true);
-        if (s != null)
+        var resourceSet = resourceManager.GetResourceSet(Thread.CurrentThread.CurrentUICulture, createIfNotExists: true, tryParents: true);
+        if (resourceSet != null)
         {
-            this.images = s
+            this.images = resourceSet
                 .Cast<System.Collections.DictionaryEntry>()
                 .Select(e => new ResourceImage(e))
                 .Where(i => i.Size > 0).ToList();

@@ -8,18 +8,18 @@ public static class ModalDialog
 {
     public static bool Show<T>(T control, string title, Func<T, string> validator, Control parent, int padding = 20) where T : Control
     {
-        using var pageOptions = new ModalDialogForm
+        using var dialog = new ModalDialogForm
         {
             Text = title,
             ClientSize = control.Size,
             Validator = () => validator(control)
         };
 
-        pageOptions.pnlContent.Controls.Add(control);
-        pageOptions.pnlContent.Padding = new Padding(padding);
+        dialog.pnlContent.Controls.Add(control);
+        dialog.pnlContent.Padding = new Padding(padding);
         control.Dock = DockStyle.Fill;
 
-        var result = pageOptions.ShowDialog(parent) == DialogResult.OK;
+        var result = dialog.ShowDialog(parent) == DialogResult.OK;
         return result;
     }
 }

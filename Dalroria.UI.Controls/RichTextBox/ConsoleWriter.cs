@@ -154,13 +154,13 @@ public class ConsoleWriter : IConsoleWriter
         {
             // A missing style or size is taken from the control's base Font, not from the
             // selection, and the font family always comes from that Font.
-            var fs = format.Style ?? richTextBox.Font.Style;
-            var tx = format.Size ?? richTextBox.Font.Size;
+            var style = format.Style ?? richTextBox.Font.Style;
+            var size = format.Size ?? richTextBox.Font.Size;
 
             richTextBox.SelectionFont = new Font(
                 richTextBox.Font.FontFamily,
-                tx,
-                fs);
+                size,
+                style);
         }
     }
 }
