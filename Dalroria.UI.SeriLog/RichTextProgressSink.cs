@@ -73,8 +73,8 @@ public class RichTextProgressSink : ILogEventSink
                 StartLine();
                 var text = GetString(logEvent, "Text") ?? string.Empty;
                 writer.Write(text, color);
-                var last = text.Split('\n').Last().Length;
-                writer.Write(new string(' ', Math.Max(1, options.UpdatePadding - last)));
+                var lastLineLength = text.Split('\n').Last().Length;
+                writer.Write(new string(' ', Math.Max(1, options.UpdatePadding - lastLineLength)));
                 results[id.Value] = writer.Write(" ");
                 return;
         }
