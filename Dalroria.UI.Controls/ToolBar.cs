@@ -222,7 +222,7 @@ public class ToolBar : Panel
 
     private DropDown CreateDropDown(MenuItems.DropDown dropDown, int height)
     {
-        var combobox = new DropDown()
+        return new DropDown()
         {
             Command = dropDown.Command,
             Text = dropDown.Text,
@@ -230,8 +230,6 @@ public class ToolBar : Panel
             DataSource = dropDown.Items,
             Height = height
         };
-
-        return combobox;
     }
 
     /// <summary>

@@ -51,8 +51,7 @@ public class ResourceImageLoader
 
         imageList.Images.Clear();
         imageList.ImageSize = new System.Drawing.Size(existingSize, existingSize);
-        var s = images.Where(i => i.Size == existingSize);
-        foreach (var item in s)
+        foreach (var item in images.Where(i => i.Size == existingSize))
         {
             imageList.Images.Add(item.Key, item.Image);
         }

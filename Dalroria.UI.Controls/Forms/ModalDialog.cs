@@ -19,7 +19,6 @@ public static class ModalDialog
         dialog.pnlContent.Padding = new Padding(padding);
         control.Dock = DockStyle.Fill;
 
-        var result = dialog.ShowDialog(parent) == DialogResult.OK;
-        return result;
+        return dialog.ShowDialog(parent) == DialogResult.OK;
     }
 }

@@ -19,7 +19,6 @@ public class ListConverter : CollectionConverter
         var result = new PropertyDescriptorCollection(null);
         for (int i = 0; i < list.Count; i++)
         {
-            var item = list[i];
             result.Add(new ExpandableCollectionPropertyDescriptor(list, i));
         }
 
