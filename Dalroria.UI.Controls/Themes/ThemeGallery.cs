@@ -83,7 +83,7 @@ public class ThemeGallery : Component
 
     private string Serialize(Theme value)
     {
-        return JsonSerializer.Serialize(Theme, JsonOptions);
+        return JsonSerializer.Serialize(value, JsonOptions);
     }
 
     /// <summary>
