@@ -87,10 +87,10 @@ namespace Dalroria.Installer.Exe
             {
                 var form = new MainForm();
                 var console = new UI.Controls.RichTextBox.ConsoleWriter(form.richTextBox, 0, 0, 100000);
-                var update = new ConsoleUpdateProgressWriter(console);
+                var progressWriter = new ConsoleUpdateProgressWriter(console);
                 var config = new ConfigController(AppContext.BaseDirectory);
                 var license = new LicenseController(config.Config, DeviceId.Value);
-                var updater = new UpdateController(config.Config, update);
+                var updater = new UpdateController(config.Config, progressWriter);
                 // A discard is enough, because the form's event handlers capture the controller
                 // and keep it alive while the form runs.
                 var _ = new MainFormController(config, license, updater, console, form);
