@@ -76,10 +76,10 @@ public class ConfigController
     {
         if (string.IsNullOrEmpty(path)) return true;
 
-        var p1 = Path.TrimEndingDirectorySeparator(path);
-        var p2 = GetDefaultPath();
+        var trimmedPath = Path.TrimEndingDirectorySeparator(path);
+        var defaultPath = GetDefaultPath();
 
-        return p1.Equals(p2, StringComparison.OrdinalIgnoreCase);
+        return trimmedPath.Equals(defaultPath, StringComparison.OrdinalIgnoreCase);
     }
 
 
