@@ -35,7 +35,7 @@ public class UpdateController
             Root = config.Target.Path!,
             Platform = config.Platform
         };
-        updater.KeepMasks.Add("License.xml");
+        updater.KeepMasks.Add(LicenseController.LICENSE_FILE);
         
         if (config.Source?.Skip is not null)
         {
