@@ -12,11 +12,11 @@ public class Installer
 
     public Installer(string path, ProgressBarWithText progressBar)
     {
-        var logger = new ProgressBarUpdateProgressWriter(progressBar);
+        var progressWriter = new ProgressBarUpdateProgressWriter(progressBar);
 
         configController = new ConfigController(path);
         licenseController = new LicenseController(configController.Config, null);
-        updateController = new UpdateController(configController.Config, logger);
+        updateController = new UpdateController(configController.Config, progressWriter);
     }
 
     public void ValidateLicense()
