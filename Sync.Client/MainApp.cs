@@ -127,9 +127,9 @@ public class MainAppHandler
       // StateChanged reports whether a job is running; the form uses that to show the stop button
       // and lock the tree and toolbar.
       var taskManager = services.GetRequiredService<TaskManager>();
-      taskManager.StateChanged += (_, b) =>
+      taskManager.StateChanged += (_, isRunning) =>
       {
-         form.IsProcessRunning = b;
+         form.IsProcessRunning = isRunning;
       };
       form.btnStop.Command = new Command(_ =>
       {
@@ -186,9 +186,9 @@ public class MainAppHandler
          // Fires with the number of download subscriptions; the upload count is always printed as
          // 1 when uploading is enabled. The console snapshot is taken again here so the
          // configuration view shows the finished summary.
-         downloadView.SubscriptionLoaded += (_, i) =>
+         downloadView.SubscriptionLoaded += (_, count) =>
          {
-            console.Write($"    downloady\t{i}\n", Color.DimGray, FontStyle.Regular);
+            console.Write($"    downloady\t{count}\n", Color.DimGray, FontStyle.Regular);
             if (configController.Config.Uploader.Enabled)
             {
                console.Write("    uploady\t1\n", Color.DimGray, FontStyle.Regular);

@@ -112,8 +112,8 @@ namespace Sync.Client
         HttpHandler = new GrpcWebHandler(GrpcWebMode.GrpcWeb, new HttpClientHandler())
       };
 
-      GrpcConfig client = GrpcConfig.Discover(config.License.Provider);
-      GrpcChannel channel = GrpcChannel.ForAddress($"https://{config.License.Provider}:{client.Port}", options);
+      GrpcConfig grpcConfig = GrpcConfig.Discover(config.License.Provider);
+      GrpcChannel channel = GrpcChannel.ForAddress($"https://{config.License.Provider}:{grpcConfig.Port}", options);
 
       return GrpcClientFactory.CreateGrpcService<ISyncService>(channel);
     }

@@ -70,13 +70,13 @@ public abstract class ControllerBase
         return result;
     }
 
-    public void RunScript(string file, string proggressTitle)
+    public void RunScript(string file, string progressTitle)
     {
         if (string.IsNullOrEmpty(file))
         {
             return;
         }
-        var progress = ProgressWriter.Write(proggressTitle, Color.Blue);
+        var progress = ProgressWriter.Write(progressTitle, Color.Blue);
         
         if (!File.Exists(file))
         {

@@ -162,14 +162,14 @@ public class DownloadController : ControllerBase {
                 break;
             }
 
-            var stopped1 = sw.Elapsed.TotalSeconds;
+            var downloadSeconds = sw.Elapsed.TotalSeconds;
             sw.Restart();
             var saved = await SaveData(table, data.Xml);
-            var stopped2 = sw.Elapsed.TotalSeconds;
+            var saveSeconds = sw.Elapsed.TotalSeconds;
             inserted += saved.Inserted;
             updated += saved.Updated;
             if (Config.ShowDownloadTimes)
-                progress.Update($"{inserted:#,##0}, {updated:#,##0} ({stopped1:0.0}s+{stopped2:0.0}s)");
+                progress.Update($"{inserted:#,##0}, {updated:#,##0} ({downloadSeconds:0.0}s+{saveSeconds:0.0}s)");
             else
                 progress.Update($"{inserted:#,##0}, {updated:#,##0}");
 

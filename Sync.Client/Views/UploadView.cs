@@ -88,7 +88,7 @@ public class UploadView : EmptyView
         }
     }
 
-    private Color GetAlertColor(bool IsAlert) => IsAlert ? Color.Red : Color.Black;
+    private Color GetAlertColor(bool isAlert) => isAlert ? Color.Red : Color.Black;
 
     public override void Deactivate()
     {
