@@ -45,7 +45,7 @@ public class DownloadController : ControllerBase {
         }
     }
 
-    public async Task RunDownload(Subscription? selectedSite = null) {
+    public async Task RunDownload(Subscription? selectedSubscription = null) {
         try {
             taskManager.Start();
             Guid? sessionUID = null;
@@ -56,7 +56,7 @@ public class DownloadController : ControllerBase {
                 CreateSyncSourceTable();
 
                 IEnumerable<Subscription> subscriptions;
-                if (selectedSite == null) {
+                if (selectedSubscription == null) {
                     var currProgress = progressWriter.Write("Načtení zdrojů dat", Color.Blue);
                     try {
                         subscriptions = await GetSubscriptionsExt();
@@ -68,23 +68,23 @@ public class DownloadController : ControllerBase {
                     currProgress.Update(subscriptions.ToList().Count.ToString());
                 } else {
                     var currProgress = progressWriter.Write("Zvolený zdroj dat", Color.Blue);
-                    subscriptions = new List<Subscription> { selectedSite };
-                    currProgress.Update(selectedSite.SourceSite.Name);
+                    subscriptions = new List<Subscription> { selectedSubscription };
+                    currProgress.Update(selectedSubscription.SourceSite.Name);
                 }
 
-                foreach (var sourceSite in subscriptions) {
+                foreach (var subscription in subscriptions) {
                     sessionUID = null;
                     try {
-                        var session = await StartDownload(sourceSite);
+                        var session = await StartDownload(subscription);
                         sessionUID = session.SessionUID;
                         var model = Sync.Model.MappingObjects.Model.LoadFromXml(session.Model);
-                        var tables = LoadTablesFromModel(model, sourceSite.TargetSite.Id);
+                        var tables = LoadTablesFromModel(model, subscription.TargetSite.Id);
                         foreach (var table in tables) {
                             if (taskManager.CancellationToken.IsCancellationRequested) {
                                 break;
                             }
 
-                            await DownloadTable(sourceSite.SourceSite.Id, session, table);
+                            await DownloadTable(subscription.SourceSite.Id, session, table);
                         }
 
                         if (taskManager.CancellationToken.IsCancellationRequested) {
