@@ -91,8 +91,7 @@ public class MainAppHandler
       services = Startup.GetServiceProvider(form.richTextBox, xmlFile);
       logger = services.GetRequiredService<ILogger>();
       console = services.GetRequiredService<IConsoleWriter>();
-      Assembly currentAssembly = Assembly.GetExecutingAssembly();
-      AssemblyName assemblyName = currentAssembly.GetName();
+      AssemblyName assemblyName = Assembly.GetExecutingAssembly().GetName();
       var version = ClientVersion.GetClientVersion(assemblyName.Version);
       logger.Information($"Start aplikace verze {version: yyyy.MM.dd}.");
 

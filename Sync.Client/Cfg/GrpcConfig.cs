@@ -16,7 +16,6 @@ public class GrpcConfig
         {
             BaseAddress = new Uri($"https://{baseUrl}")
         };
-        var result = httpClient.GetFromJsonAsync("getgrpcconfig", typeof(GrpcConfig)).Result;
-        return (GrpcConfig)result!;
+        return (GrpcConfig)httpClient.GetFromJsonAsync("getgrpcconfig", typeof(GrpcConfig)).Result!;
     }
 }

@@ -24,8 +24,7 @@ public abstract class ControllerBase
     public List<SyncTable> LoadTablesFromModel(Sync.Model.MappingObjects.Model model, int siteId, bool isUpload = false)
     {
         var progress = ProgressWriter.Write($"načtení datového modelu " + model.Name, Color.Gray);
-        var dbAdapter = DbAdapter;
-        var loader = new DbLoader(dbAdapter);
+        var loader = new DbLoader(DbAdapter);
         var result = new List<SyncTable>();
         foreach (var modelTable in model.Tables)
         {
@@ -38,13 +37,13 @@ public abstract class ControllerBase
                 if (syncTable.UpdateEnabled)
                 {
                     var prog = ProgressWriter.Write("Aktualizace tabulky " + dbTable.FullName, Color.Gray);
-                    DbCommandExecute.ExecuteNonQuery(dbAdapter.CreateCommand(syncTable.GetUpdateCommand(siteId)));
-                    DbLoader.ReloadTable(dbAdapter, dbTable);
-                    syncTable.RefreshStatus(dbAdapter);
+                    DbCommandExecute.ExecuteNonQuery(DbAdapter.CreateCommand(syncTable.GetUpdateCommand(siteId)));
+                    DbLoader.ReloadTable(DbAdapter, dbTable);
+                    syncTable.RefreshStatus(DbAdapter);
 
                     if (isUpload && dbTable.IsView)
                     {
-                        DbCommandExecute.ExecuteNonQuery(dbAdapter.CreateCommand(syncTable.GetRefreshViewCommand()));
+                        DbCommandExecute.ExecuteNonQuery(DbAdapter.CreateCommand(syncTable.GetRefreshViewCommand()));
                         syncTable.DbTable = loader.LoadTable(modelTable, isUpload);
                     }
 
@@ -60,7 +59,7 @@ public abstract class ControllerBase
             if (syncTable.IndexMissing)
             {
                 var prog = ProgressWriter.Write("Vytvoření indexu " + syncTable.IndexName, Color.Gray);
-                DbCommandExecute.ExecuteNonQuery(dbAdapter.CreateCommand(syncTable.GetCreateIndexCommand()));
+                DbCommandExecute.ExecuteNonQuery(DbAdapter.CreateCommand(syncTable.GetCreateIndexCommand()));
                 syncTable.DbTable.Indexes.Add(syncTable.IndexName!);
                 prog.Update("OK");
             }

@@ -146,8 +146,7 @@ public class UploadController : ControllerBase {
 
         xml.Read();
         while (!xml.EOF) {
-            var data = xml.ReadOuterXml();
-            buffer.Append(data);
+            buffer.Append(xml.ReadOuterXml());
             bufferCounter++;
             totalCounter++;
             if (bufferCounter == Config.Uploader.BufferSize) {

@@ -36,11 +36,10 @@ public static class PresenterHelper
     {
         var elapsedTime = DateTime.Now.Subtract(startTime);
 
-        string result = (elapsedTime.Days > 0 ? elapsedTime.Days.ToString() + "d ":"")
-                        + (elapsedTime.Hours > 0 ? elapsedTime.Hours.ToString() + "h " : "")
-                        + (elapsedTime.Minutes > 0 ? elapsedTime.Minutes.ToString() + "m " : "")
-                        + (elapsedTime.Seconds > 0 ? elapsedTime.Seconds.ToString() + "s" : "");
-        return result;
+        return (elapsedTime.Days > 0 ? elapsedTime.Days.ToString() + "d ":"")
+               + (elapsedTime.Hours > 0 ? elapsedTime.Hours.ToString() + "h " : "")
+               + (elapsedTime.Minutes > 0 ? elapsedTime.Minutes.ToString() + "m " : "")
+               + (elapsedTime.Seconds > 0 ? elapsedTime.Seconds.ToString() + "s" : "");
     }
     
     public static string Info(this SessionState? status)

@@ -45,11 +45,10 @@ namespace Sync.Client.Views
 
     private async void LoadSubTree()
     {
-      IEnumerable<Subscription> subscriptions = await controller.GetSubscriptionsExt();
-      this.subscriptions = [.. subscriptions];
+      subscriptions = [.. await controller.GetSubscriptionsExt()];
 
       Node.Nodes.Clear();
-      Node.Nodes.AddRange([.. this.subscriptions.Select(s => new TreeNode()
+      Node.Nodes.AddRange([.. subscriptions.Select(s => new TreeNode()
       {
         Text = SubscriptionPresenter.DisplayName(s),
         Tag = s.Id,
@@ -59,7 +58,7 @@ namespace Sync.Client.Views
       })]);
 
       Node.Expand();
-      SubscriptionLoaded?.Invoke(this, this.subscriptions.Count);
+      SubscriptionLoaded?.Invoke(this, subscriptions.Count);
     }
 
     public event EventHandler<int> SubscriptionLoaded;
@@ -75,8 +74,7 @@ namespace Sync.Client.Views
       consoleWriter.Clear();
       await controller.RunDownload(subscription);
 
-      IEnumerable<Subscription> subscriptions = await controller.GetSubscriptionsExt();
-      this.subscriptions = [.. subscriptions];
+      subscriptions = [.. await controller.GetSubscriptionsExt()];
 
       RefreshNodes();
     }
@@ -99,8 +97,7 @@ namespace Sync.Client.Views
 
     private async void RunRefresh(object par = null)
     {
-      IEnumerable<Subscription> subscriptions = await controller.GetSubscriptionsExt();
-      this.subscriptions = [.. subscriptions];
+      subscriptions = [.. await controller.GetSubscriptionsExt()];
 
       RefreshNodes();
 
