@@ -73,7 +73,7 @@ namespace Sync.Client
         _ = services.AddSingleton<IConsoleWriter>(_ => new ConsoleWriter(richTextBox, 400, maxTextLength: 100000));
       }
 
-      _ = services.AddSingleton<IProgressWriter>(service => new ProgressWriter(service.GetService<ILogger>()));
+      _ = services.AddSingleton<IProgressWriter>(provider => new ProgressWriter(provider.GetService<ILogger>()));
     }
 
     private static void SetupServices(this IServiceCollection services, Config config) => _ = services.AddSingleton(_ => SetupSyncService(config));
@@ -81,7 +81,7 @@ namespace Sync.Client
     private static void SetupControllers(this IServiceCollection services, string configFile)
     {
       _ = services.AddSingleton<TaskManager>();
-      _ = services.AddSingleton(service => service.CreateInstance<ConfigController>(configFile));
+      _ = services.AddSingleton(provider => provider.CreateInstance<ConfigController>(configFile));
       _ = services.AddSingleton<DownloadController>();
       _ = services.AddSingleton<UploadController>();
     }
