@@ -33,7 +33,7 @@ namespace Dalroria.Core.App.FileSource
 
         public ProjectServiceFileSource(string licenceKey)
         {
-            url = $"http://manager.vendor.example/xml/getfiles.aspx?LicenceKey=" + licenceKey;
+            url = $"{URL_BASE}/xml/getfiles.aspx?LicenceKey=" + licenceKey;
 
             FileType = ProjectServiceFileType.File;
             AllowZip = true;
